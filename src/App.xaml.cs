@@ -4,7 +4,7 @@ using CalriTia.Data.Sms;
 using CalriTia.Domain;
 using CalriTia.Presentation.Dialogs;
 using CalriTia.Presentation.Ui;
-using CalriTia.Presentation.Views.ViewPersonTemplates;
+using static CalriTia.Presentation.Views.ViewPersonTemplates;
 using CalriTia.Presentation.Windows;
 using CalriTia.Properties;
 using CalriTia.Services;

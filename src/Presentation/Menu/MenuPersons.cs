@@ -53,7 +53,7 @@ namespace CalriTia.Presentation.Menu
 			}
 			if (menuItem.Name.Equals("new"))
 			{
-				app.MainView.GoViewPersonCard();
+				app.MainView.GoViewPersonCard(null);
 				return true;
 			}
 			if (menuItem.Name.Equals("search"))

@@ -1,18 +1,11 @@
 using System.Web;
 using System.Windows;
 using System.Windows.Controls;
-using CalriTia.Lib.Marcajes.Model;
-using CalriTia.Lib.Misc;
-using CalriTia.Lib.Network;
-using CalriTia.Lib.Reports;
 using CalriTia.Presentation.Dialogs;
 using CalriTia.Presentation.Ui;
-using ApxDatabase;
 
 using CalriTia.Presentation.Menu;
-using CalriTia.Presentation.Reports;
 using CalriTia.Properties;
-using CalriTia.ViewBinders;
 using Button = System.Windows.Controls.Button;
 using ComboBox = System.Windows.Controls.ComboBox;
 using MessageBox = System.Windows.MessageBox;

@@ -9,7 +9,6 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using CalriTia.Presentation.Ui;
 using CalriTia.Data.Sms;
-using CalriTia.Data.Nodin;
 using CalriTia.Presentation.Menu;
 using System.Collections.ObjectModel;
 using System.Data;

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using CalriTia.Presentation.Menu;
 using CalriTia.Presentation.Ui;
-using CalriTia.Data.Nodin;
 using CalriTia.Data.Sms;
 
 namespace CalriTia.Presentation.Views

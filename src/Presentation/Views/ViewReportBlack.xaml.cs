@@ -15,7 +15,10 @@ using ListView = System.Windows.Controls.ListView;
 using MessageBox = System.Windows.MessageBox;
 using Point = System.Windows.Point;
 using Selection = System.Windows.Controls.Primitives.Selector;
-using Menu = CalriTia.Presentation.Ui.Menu;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Data;
+using System.Windows.Input;
 using System.Windows.Documents;
 
 namespace CalriTia.Presentation.Views

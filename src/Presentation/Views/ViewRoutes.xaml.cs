@@ -1,4 +1,3 @@
-using CalriTia.Core;
 using CalriTia.Data.Net;
 using CalriTia.Presentation.Menu;
 using CalriTia.Presentation.Ui;

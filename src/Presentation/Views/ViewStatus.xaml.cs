@@ -1,5 +1,4 @@
 using CalriTia.Data;
-using CalriTia.Presentation.Charts;
 using CalriTia.Presentation.Dialogs;
 using CalriTia.Presentation.Menu;
 using CalriTia.Presentation.Ui;

@@ -605,7 +605,7 @@ namespace CalriTia.ViewModels.Dictionary
             }
             else
             {
-                GetParentTara(tara)?.AddTara(responseData.Data, isEndEdit: true);
+                GetParentTara(tara)?.AddTara(responseData.Data, isSelect: true);
             }
         }
 

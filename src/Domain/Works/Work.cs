@@ -1,0 +1,7 @@
+namespace CalriTia.Domain.Works
+{
+    public class Work
+    {
+        public int Id { get; set; }
+    }
+}

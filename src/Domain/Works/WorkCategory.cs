@@ -1,0 +1,8 @@
+namespace CalriTia.Domain.Works
+{
+    public class WorkCategory
+    {
+        public int Id { get; set; }
+        public string Name { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace CalriTia.Domain.Works
+{
+    public class WorkType
+    {
+        public int Id { get; set; }
+    }
+}
