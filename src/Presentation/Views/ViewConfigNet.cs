@@ -15,7 +15,7 @@ using UserControl = System.Windows.Controls.UserControl;
 
 namespace CalriTia.Presentation.Views
 {
-    public partial class ViewConfigNet : UserControl, IView
+    public partial class ViewConfigNet : UserControl, IDisposable, IView
     {
         readonly App app = App.Instance;
 

@@ -8,7 +8,7 @@ using System.Windows.Controls;
 namespace CalriTia.Presentation.Views
 {
 
-    public partial class ViewConfigScanner : UserControl, IView
+    public partial class ViewConfigScanner : UserControl, IDisposable, IView
     {
 
         private readonly App app = App.Instance;

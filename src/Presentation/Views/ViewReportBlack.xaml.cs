@@ -23,7 +23,7 @@ using System.Windows.Documents;
 
 namespace CalriTia.Presentation.Views
 {
-    public partial class ViewReportBlack : UserControl, IView
+    public partial class ViewReportBlack : UserControl, IDisposable, IView
     {
         private readonly App app = Instance;
         private ListSortDirection _lastDirection;
