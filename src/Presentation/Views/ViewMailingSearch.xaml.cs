@@ -44,8 +44,8 @@ namespace CalriTia.Presentation.Views
         public void Dispose()
         {
             app.Warn("~ViewMailingSearch()");
-            // Assumes Loaded has already run, because the timer is only created there.
-            timer.Stop();
+            // The timer exists only once Loaded has run.
+            timer?.Stop();
         }
 
         public IMenu GetMenu()
@@ -168,11 +168,12 @@ namespace CalriTia.Presentation.Views
 
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
-            // A new timer is created every time the control is loaded. Its tick is wired here, but
-            // nothing in this class starts it.
+            // A new timer is created and started every time the control is loaded; it refreshes
+            // the list every 5 seconds until Dispose stops it.
             timer = new DispatcherTimer();
             timer.Tick += Timer_Tick;
             timer.Interval = new TimeSpan(0, 0, 5);
+            timer.Start();
 
             // Reload on first display, or when the caller asks for a refresh. Otherwise the
             // earlier results are kept.
