@@ -92,7 +92,7 @@ namespace CalriTia.Presentation.Views
                 Value = null;
             }
 
-            public string Name { get; set; }  // FIO FIO_CASE INN DATE1 DATE2 DATE3 PASSPORT_NUM PASSPORT_FROM PASSPORT_DATE ADDRESS PHONE
+            public string Name { get; set; }  // num dt1 dt2 inn fio passportNum passportFrom passportDate address phone
             public bool Active { get; set; }
             public int X { get; set; }
             public int Y { get; set; }
@@ -476,8 +476,8 @@ namespace CalriTia.Presentation.Views
             result = await _app.Net.Request(request);
             if (result == null || result.Success || result.Status == NetworkStatus.Error0)
             {
-                // The new file is named after the old FullName with ".json" added.
-                var request2 = NetworkRequest.BuildPostFile(_app.Conf.NetworkUrl + "/file/save", filePath, _currentTemplate.FullName + ".json");
+                // The new file keeps the old FullName, which already ends in ".json".
+                var request2 = NetworkRequest.BuildPostFile(_app.Conf.NetworkUrl + "/file/save", filePath, _currentTemplate.FullName);
                 request2.AddParameter("type", "contractTmp");
                 result = await _app.Net.Request(request2);
             }

@@ -715,9 +715,9 @@ public partial class WindowMain : Window, IDisposable, IWaitableWindow
         g.PageUnit = System.Drawing.GraphicsUnit.Millimeter;
             
             
-        // This template name also draws millimetre rulers along the top and left edges, with ticks
-        // every 10 mm from 10 to 990. The top labels start at 20.
-        if(templateName.Equals("ТЕСТ ЗМІЩЕННЯ", StringComparison.InvariantCultureIgnoreCase))
+        // This template name, without its ".json", also draws millimetre rulers along the top and
+        // left edges, with ticks every 10 mm from 10 to 990. The top labels start at 20.
+        if(Path.GetFileNameWithoutExtension(templateName).Equals("ТЕСТ ЗМІЩЕННЯ", StringComparison.InvariantCultureIgnoreCase))
         {
                 
             for (int i = 1; i < 100; i++) {
