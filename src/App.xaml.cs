@@ -146,6 +146,7 @@ namespace CalriTia
 		protected override void OnStartup(StartupEventArgs e)
         {
 			base.OnStartup(e);
+			CheckPermission();
 			GoAuth();
 		}
 

@@ -1,12 +1,168 @@
+using CalriTia.Properties;
 using Microsoft.Identity.Client;
+using Newtonsoft.Json;
 
 namespace CalriTia.Data.Net;
 
+/// <summary>
+/// Microsoft sign-in for the API token: a public-client application whose token cache is kept in
+/// a file through TokenCacheHelper, so a session survives a restart. No member throws; failures
+/// are logged and give null.
+/// </summary>
 public class MsalClient
 {
-    public string? AccessToken => throw new NotImplementedException("#3");
-    public AuthenticationResult? Session => throw new NotImplementedException("#3");
-    public Task<AuthenticationResult?> MsalCheck() => throw new NotImplementedException("#3");
-    public Task<AuthenticationResult?> SignIn(IntPtr parentWindow) => throw new NotImplementedException("#3");
-    public Task SignOut() => throw new NotImplementedException("#3");
+    private readonly App _app = App.Instance;
+    private readonly IPublicClientApplication? _client;
+    private readonly string[] _scopes = Array.Empty<string>();
+
+    /// <summary>
+    /// MSAL cannot tell when the user closes the system browser, so an unfinished interactive
+    /// sign-in is given up after this time instead of waiting forever.
+    /// </summary>
+    private static readonly TimeSpan SignInTimeout = TimeSpan.FromMinutes(5);
+
+    public MsalClient()
+    {
+        _app.Warn("MsalClient()");
+
+        try
+        {
+            var settings = MsalSettings.Parse(Resources.MsalSettingsJson);
+            _scopes = settings.Scopes;
+            _client = PublicClientApplicationBuilder.Create(settings.ClientId)
+                .WithAuthority(settings.Authority)
+                .WithRedirectUri(settings.RedirectUri)
+                .Build();
+            TokenCacheHelper.EnableSerialization(_client.UserTokenCache);
+            _app.Info("MsalClient->Authority: {0}", settings.Authority);
+        }
+        catch (Exception e)
+        {
+            // Without a client every member returns null, and the app stays at the sign-in view.
+            _app.Error("MsalClient(): {0}", e.Message);
+        }
+    }
+
+    /// <summary>
+    /// The last successful sign-in or refresh; null when signed out.
+    /// </summary>
+    public AuthenticationResult? Session { get; private set; }
+
+    public string? AccessToken => Session?.AccessToken;
+
+    /// <summary>
+    /// Silent sign-in with the first cached account. MSAL returns the cached token while it is
+    /// valid and refreshes it otherwise. Null when there is no account or it needs the user again.
+    /// </summary>
+    public async Task<AuthenticationResult?> MsalCheck()
+    {
+        if (_client == null) return null;
+
+        try
+        {
+            var account = (await _client.GetAccountsAsync()).FirstOrDefault();
+            if (account == null)
+            {
+                Session = null;
+                return null;
+            }
+
+            return Session = await _client.AcquireTokenSilent(_scopes, account).ExecuteAsync();
+        }
+        catch (MsalUiRequiredException e)
+        {
+            // The cached sign-in is no longer usable (expired, revoked, consent needed).
+            _app.Error("MsalClient->MsalCheck(): {0}", e.Message);
+            Session = null;
+        }
+        catch (Exception e)
+        {
+            // A network failure keeps the last session; the request that follows reports it.
+            _app.Error("MsalClient->MsalCheck(): {0}", e.Message);
+        }
+
+        return null;
+    }
+
+    /// <summary>
+    /// Interactive sign-in in the system browser, parented to the given window. Null when the user
+    /// cancels, the time runs out or the sign-in fails.
+    /// </summary>
+    public async Task<AuthenticationResult?> SignIn(IntPtr parentWindow)
+    {
+        if (_client == null) return null;
+
+        try
+        {
+            using var timeout = new CancellationTokenSource(SignInTimeout);
+            var account = (await _client.GetAccountsAsync()).FirstOrDefault();
+
+            return Session = await _client.AcquireTokenInteractive(_scopes)
+                .WithAccount(account)
+                .WithPrompt(Prompt.SelectAccount)
+                .WithParentActivityOrWindow(parentWindow)
+                .WithUseEmbeddedWebView(false)
+                .ExecuteAsync(timeout.Token);
+        }
+        catch (Exception e)
+        {
+            _app.Error("MsalClient->SignIn(): {0}", e.Message);
+            return null;
+        }
+    }
+
+    /// <summary>
+    /// Removes every account from the cache (and so from the cache file). The session is cleared
+    /// even if a removal fails.
+    /// </summary>
+    public async Task SignOut()
+    {
+        Session = null;
+        if (_client == null) return;
+
+        try
+        {
+            foreach (var account in await _client.GetAccountsAsync())
+            {
+                await _client.RemoveAsync(account);
+            }
+        }
+        catch (Exception e)
+        {
+            _app.Error("MsalClient->SignOut(): {0}", e.Message);
+        }
+    }
+}
+
+/// <summary>
+/// The sign-in settings of the MsalSettingsJson resource:
+/// {"ClientId", "Tenant", "Authority", "Scopes": [...], "RedirectUri"}.
+/// </summary>
+internal sealed class MsalSettings
+{
+    public string ClientId { get; set; } = "";
+    public string? Tenant { get; set; }
+    public string Authority { get; set; } = "";
+    public string[] Scopes { get; set; } = Array.Empty<string>();
+    public string RedirectUri { get; set; } = "";
+
+    /// <summary>
+    /// The authority is Authority when given, else the tenant's, else "common". The redirect URI
+    /// defaults to http://localhost, the loopback address the system browser returns to. Throws on
+    /// bad JSON or a missing ClientId.
+    /// </summary>
+    public static MsalSettings Parse(string json)
+    {
+        var s = JsonConvert.DeserializeObject<MsalSettings>(json) ?? throw new FormatException("empty MSAL settings");
+        if (string.IsNullOrWhiteSpace(s.ClientId)) throw new FormatException("MSAL settings have no ClientId");
+
+        if (string.IsNullOrWhiteSpace(s.Authority))
+        {
+            s.Authority = "https://login.microsoftonline.com/" + (string.IsNullOrWhiteSpace(s.Tenant) ? "common" : s.Tenant.Trim());
+        }
+        if (string.IsNullOrWhiteSpace(s.RedirectUri)) s.RedirectUri = "http://localhost";
+        s.Scopes ??= Array.Empty<string>();
+
+        return s;
+    }
 }

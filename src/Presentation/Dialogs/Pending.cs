@@ -3,17 +3,6 @@ using static CalriTia.Presentation.Views.ViewPersonTemplates;
 
 namespace CalriTia.Presentation.Dialogs;
 
-public class DialogRetry : Window
-{
-    public DialogRetry(string message) => throw new NotImplementedException("#3");
-}
-
-public class DialogSettings : Window
-{
-    public enum RESULT { SAVE, BACK }
-    public RESULT Result => throw new NotImplementedException("#3");
-}
-
 public class DialogTemplateNew : Window
 {
     public class ResultValue { public string ShortName; public string FullName; public string FilePath; }
