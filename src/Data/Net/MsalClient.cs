@@ -15,19 +15,13 @@ public class MsalClient
     private readonly IPublicClientApplication? _client;
     private readonly string[] _scopes = Array.Empty<string>();
 
-    /// <summary>
-    /// MSAL cannot tell when the user closes the system browser, so an unfinished interactive
-    /// sign-in is given up after this time instead of waiting forever.
-    /// </summary>
-    private static readonly TimeSpan SignInTimeout = TimeSpan.FromMinutes(5);
-
     public MsalClient()
     {
         _app.Warn("MsalClient()");
 
         try
         {
-            var settings = MsalSettings.Parse(Resources.MsalSettingsJson);
+            var settings = JsonConvert.DeserializeObject<MsalSettings>(Resources.MsalSettingsJson)!;
             _scopes = settings.Scopes;
             _client = PublicClientApplicationBuilder.Create(settings.ClientId)
                 .WithAuthority(settings.Authority)
@@ -86,7 +80,7 @@ public class MsalClient
 
     /// <summary>
     /// Interactive sign-in in the system browser, parented to the given window. Null when the user
-    /// cancels, the time runs out or the sign-in fails.
+    /// cancels or the sign-in fails.
     /// </summary>
     public async Task<AuthenticationResult?> SignIn(IntPtr parentWindow)
     {
@@ -94,7 +88,6 @@ public class MsalClient
 
         try
         {
-            using var timeout = new CancellationTokenSource(SignInTimeout);
             var account = (await _client.GetAccountsAsync()).FirstOrDefault();
 
             return Session = await _client.AcquireTokenInteractive(_scopes)
@@ -102,7 +95,7 @@ public class MsalClient
                 .WithPrompt(Prompt.SelectAccount)
                 .WithParentActivityOrWindow(parentWindow)
                 .WithUseEmbeddedWebView(false)
-                .ExecuteAsync(timeout.Token);
+                .ExecuteAsync();
         }
         catch (Exception e)
         {
@@ -135,34 +128,12 @@ public class MsalClient
 }
 
 /// <summary>
-/// The sign-in settings of the MsalSettingsJson resource:
-/// {"ClientId", "Tenant", "Authority", "Scopes": [...], "RedirectUri"}.
+/// The sign-in settings of the MsalSettingsJson resource.
 /// </summary>
 internal sealed class MsalSettings
 {
-    public string ClientId { get; set; } = "";
-    public string? Tenant { get; set; }
-    public string Authority { get; set; } = "";
-    public string[] Scopes { get; set; } = Array.Empty<string>();
-    public string RedirectUri { get; set; } = "";
-
-    /// <summary>
-    /// The authority is Authority when given, else the tenant's, else "common". The redirect URI
-    /// defaults to http://localhost, the loopback address the system browser returns to. Throws on
-    /// bad JSON or a missing ClientId.
-    /// </summary>
-    public static MsalSettings Parse(string json)
-    {
-        var s = JsonConvert.DeserializeObject<MsalSettings>(json) ?? throw new FormatException("empty MSAL settings");
-        if (string.IsNullOrWhiteSpace(s.ClientId)) throw new FormatException("MSAL settings have no ClientId");
-
-        if (string.IsNullOrWhiteSpace(s.Authority))
-        {
-            s.Authority = "https://login.microsoftonline.com/" + (string.IsNullOrWhiteSpace(s.Tenant) ? "common" : s.Tenant.Trim());
-        }
-        if (string.IsNullOrWhiteSpace(s.RedirectUri)) s.RedirectUri = "http://localhost";
-        s.Scopes ??= Array.Empty<string>();
-
-        return s;
-    }
+    public string ClientId { get; set; }
+    public string Authority { get; set; }
+    public string[] Scopes { get; set; }
+    public string RedirectUri { get; set; }
 }

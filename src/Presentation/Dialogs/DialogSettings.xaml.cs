@@ -27,17 +27,6 @@ namespace CalriTia.Presentation.Dialogs
 			TextNetworkTimeout.Text = app.Conf.NetworkTimeout.ToString();
 		}
 
-		/// <summary>
-		/// Save is enabled only for an http(s) address and a positive timeout: a bad address fails
-		/// every request, and an empty one makes Config reset all settings at the next start.
-		/// </summary>
-		private void TextNetwork_TextChanged(object sender, TextChangedEventArgs e)
-		{
-			ButtonSave.IsEnabled = Uri.TryCreate(TextNetworkUrl.Text.Trim(), UriKind.Absolute, out var uri)
-				&& (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps)
-				&& Utils.ToInt(TextNetworkTimeout.Text) > 0;
-		}
-
 		private void ButtonSave_Click(object sender, RoutedEventArgs e)
 		{
 			// The language takes effect at the next start, where App() sets the culture; the
