@@ -4,5 +4,6 @@ namespace CalriTia.Domain.Works
     {
         public int Id { get; set; }
         public string Name { get; set; }
+        public List<WorkType> WorkTypes { get; set; } = new List<WorkType>();
     }
 }

@@ -383,7 +383,9 @@ namespace CalriTia.ViewModels.Dictionary
             SelectedPath = ((TaraBaseModel)selectedItem).TreePathId.TreePath;
             VisibilityTara = Visibility.Hidden;
             VisibilityDelete = Visibility.Hidden;
+            TaraInnerVisibility = Visibility.Hidden;
             CurrentTara = null;
+            IsChangeData = false;
             selectedIncludedTara.Clear();
             TaraModel taraModel = selectedItem as TaraModel;
             if (taraModel != null)
