@@ -1,5 +1,6 @@
 using CalriTia.Data;
 using CalriTia.Domain;
+using System.Globalization;
 using Newtonsoft.Json.Linq;
 using Xunit;
 using static CalriTia.Services.UpdaterService.BuildVersion;
@@ -83,6 +84,17 @@ public class DataTests
         Assert.Equal(new DateTime(2024, 1, 31), Utils.ToDate("31.01.2024"));
         Assert.Equal(new DateTime(2024, 1, 31), Utils.ToDate("2024-01-31"));
         Assert.Null(Utils.ToDate("31/31/2024"));
+        var culture = CultureInfo.CurrentCulture;
+        try
+        {
+            // A /hr/getdayswork date-time becomes a Date token whose text follows the current culture.
+            CultureInfo.CurrentCulture = new CultureInfo("uk-UA");
+            Assert.Equal(new DateTime(2024, 6, 5), Utils.ToDate(JArray.Parse("[\"2024-06-05T00:00:00\"]")[0].ToString()));
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
         Assert.True(Utils.IsTextAllowed("0123"));
         Assert.False(Utils.IsTextAllowed("12a"));
         Assert.Equal("abc...", Utils.Short("abcdef", 3));

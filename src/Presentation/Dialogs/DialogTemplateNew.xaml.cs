@@ -56,9 +56,9 @@ namespace CalriTia.Presentation.Dialogs
 				ext = ".json";
 			}
 
-			// The short name keeps the extension, as DataRow.Name does, so the templates view
-			// finds an existing template by it.
-			Result = new ResultValue { ShortName = name + ext, FullName = $"template{type}_{name}{ext}", FilePath = filePath };
+			// The short name has no extension, as the listed DataRow.Name, so the templates view
+			// finds an existing template by it. FullName, with the extension, is the upload name.
+			Result = new ResultValue { ShortName = name, FullName = $"template{type}_{name}{ext}", FilePath = filePath };
 			base.DialogResult = true;
 		}
 

@@ -1,4 +1,3 @@
-using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -32,11 +31,15 @@ namespace CalriTia.Presentation.Dialogs
 			ListYear.SelectedItem = app.Conf.LastDocYear >= year - 1 && app.Conf.LastDocYear <= year + 1 ? app.Conf.LastDocYear : year;
 
 			// One check box per month, its Tag the month number.
+			string[] months = { Properties.Resources.month_january, Properties.Resources.month_february, Properties.Resources.month_march,
+				Properties.Resources.month_april, Properties.Resources.month_may, Properties.Resources.month_june, Properties.Resources.month_july,
+				Properties.Resources.month_august, Properties.Resources.month_september, Properties.Resources.month_october,
+				Properties.Resources.month_november, Properties.Resources.month_december };
 			for (int m = 1; m <= 12; m++)
 			{
 				PanelMonths.Children.Add(new CheckBox
 				{
-					Content = CultureInfo.CurrentUICulture.DateTimeFormat.GetMonthName(m),
+					Content = months[m - 1],
 					Tag = m,
 					IsChecked = app.Conf.LastDocMonthList?.Contains(m) == true,
 					Margin = new Thickness(0, 0, 8, 4)

@@ -476,8 +476,8 @@ namespace CalriTia.Presentation.Views
             result = await _app.Net.Request(request);
             if (result == null || result.Success || result.Status == NetworkStatus.Error0)
             {
-                // The new file keeps the old FullName, which already ends in ".json".
-                var request2 = NetworkRequest.BuildPostFile(_app.Conf.NetworkUrl + "/file/save", filePath, _currentTemplate.FullName);
+                // The new file is named after the old FullName with ".json" added.
+                var request2 = NetworkRequest.BuildPostFile(_app.Conf.NetworkUrl + "/file/save", filePath, _currentTemplate.FullName + ".json");
                 request2.AddParameter("type", "contractTmp");
                 result = await _app.Net.Request(request2);
             }

@@ -303,12 +303,13 @@ public partial class ViewReportMonth : UserControl, IDisposable, Ui.IView
     private void UpdateStringFormat()
     {
         // Indexes 0 through 10 are the fixed columns. From index 9 on, that is "Итого/10",
-        // "Ср.выпол./10" and every day column, values are shown with one decimal place.
+        // "Ср.выпол./10" and every day column, values are shown with one decimal place. A binding
+        // already used cannot be changed, so one already in "N1" is left as it is.
         if (MyGridView.Columns.Count <= 9)
             return;
 
         for (int i = 9; i < MyGridView.Columns.Count; i++)
-            if (MyGridView.Columns[i]?.DisplayMemberBinding != null)
+            if (MyGridView.Columns[i]?.DisplayMemberBinding != null && MyGridView.Columns[i].DisplayMemberBinding.StringFormat != "N1")
                 MyGridView.Columns[i].DisplayMemberBinding.StringFormat = "N1";
     }
 

@@ -562,7 +562,7 @@ public partial class WindowMain : Window, IDisposable, IWaitableWindow
             // in one RTF run to be found.
             string pattern = $"\\{{\\{{" + key.ToUpper() + "\\}\\}";
             string replace = values.ContainsKey(key) ? values[key] : string.Empty;
-            rtfText = rtfText.Replace(pattern, RtfEncode(replace));
+            rtfText = rtfText.Replace(pattern, RtfEncode(replace ?? string.Empty));
         }
         
         var mem2 = win1251.GetBytes(rtfText);
@@ -608,6 +608,11 @@ public partial class WindowMain : Window, IDisposable, IWaitableWindow
                     res.Success = false;
                 }
             }
+        }
+        else
+        {
+            // A delayed print only fills the document, and succeeds as in Print2.
+            res.Success = true;
         }
             
             
@@ -715,9 +720,9 @@ public partial class WindowMain : Window, IDisposable, IWaitableWindow
         g.PageUnit = System.Drawing.GraphicsUnit.Millimeter;
             
             
-        // This template name, without its ".json", also draws millimetre rulers along the top and
-        // left edges, with ticks every 10 mm from 10 to 990. The top labels start at 20.
-        if(Path.GetFileNameWithoutExtension(templateName).Equals("ТЕСТ ЗМІЩЕННЯ", StringComparison.InvariantCultureIgnoreCase))
+        // This template name also draws millimetre rulers along the top and left edges, with ticks
+        // every 10 mm from 10 to 990. The top labels start at 20.
+        if(templateName.Equals("ТЕСТ ЗМІЩЕННЯ", StringComparison.InvariantCultureIgnoreCase))
         {
                 
             for (int i = 1; i < 100; i++) {
