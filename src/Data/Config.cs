@@ -26,7 +26,8 @@ namespace CalriTia.Data
 
         /// <summary>
         /// Members marked DefaultValueHandling.Ignore are left out of the file when they equal
-        /// their default, e.g. ScannerJpegQuality 90.
+        /// their default, e.g. ScannerJpegQuality 90. IgnoreAndPopulate also reads a missing
+        /// member back as its default.
         /// </summary>
         [JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore)]
         public List<int> LastDocMonthList;
@@ -49,19 +50,19 @@ namespace CalriTia.Data
         public string ScannerSerialPort;
         public int ScannerSerialSpeed;
         [DefaultValue(90)]
-        [JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore)]
+        [JsonProperty(DefaultValueHandling = DefaultValueHandling.IgnoreAndPopulate)]
         public int ScannerJpegQuality;
         [DefaultValue(0)]
         [JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore)]
         public int ScannerGamma;
         [DefaultValue(1)]
-        [JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore)]
+        [JsonProperty(DefaultValueHandling = DefaultValueHandling.IgnoreAndPopulate)]
         public int ScannerGain;
         [DefaultValue(90)]
-        [JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore)]
+        [JsonProperty(DefaultValueHandling = DefaultValueHandling.IgnoreAndPopulate)]
         public int ScannerWhite;
         [DefaultValue(7874)]
-        [JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore)]
+        [JsonProperty(DefaultValueHandling = DefaultValueHandling.IgnoreAndPopulate)]
         public int ScannerExposure;
         public bool ScannerLed;
 

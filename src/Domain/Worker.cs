@@ -74,7 +74,7 @@ namespace CalriTia.Domain
         public string Address => string.Join(", ", new[] { State, Settlement, Street, House }.Where(s => !string.IsNullOrEmpty(s)));
 
         /// <summary>
-        /// The INN as the search grid shows it, or a dash when there is none.
+        /// The INN for display, or a dash when there is none; ViewPersonSearch copies it into its row.
         /// </summary>
         public string InnTitle => string.IsNullOrEmpty(Inn) ? "-" : Inn;
     }

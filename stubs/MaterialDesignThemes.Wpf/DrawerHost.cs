@@ -1,11 +1,12 @@
 // Stand-in for the MaterialDesignThemes package (not served here): only the members CalriTia uses.
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using System.Windows.Media;
 
 namespace MaterialDesignThemes.Wpf;
 
-/// <summary>Shows Content, with LeftDrawerContent laid over its left side while IsLeftDrawerOpen.</summary>
+/// <summary>Shows Content, with LeftDrawerContent laid over its left side while IsLeftDrawerOpen; a click beside it closes it.</summary>
 public class DrawerHost : ContentControl
 {
     public static readonly DependencyProperty IsLeftDrawerOpenProperty = DependencyProperty.Register(
@@ -32,8 +33,17 @@ public class DrawerHost : ContentControl
             TemplateParts.FromParent(nameof(IsLeftDrawerOpen), converter: new BooleanToVisibilityConverter()));
         drawer.AppendChild(drawerContent);
 
+        // A click beside the open drawer closes it; the two-way binding hands that on.
+        var overlay = new FrameworkElementFactory(typeof(Border));
+        overlay.SetValue(Border.BackgroundProperty, new SolidColorBrush(Color.FromArgb(0x40, 0, 0, 0)));
+        overlay.SetBinding(VisibilityProperty,
+            TemplateParts.FromParent(nameof(IsLeftDrawerOpen), converter: new BooleanToVisibilityConverter()));
+        overlay.AddHandler(MouseLeftButtonDownEvent, new MouseButtonEventHandler((sender, _) =>
+            ((FrameworkElement)sender).TemplatedParent?.SetCurrentValue(IsLeftDrawerOpenProperty, false)));
+
         var root = new FrameworkElementFactory(typeof(Grid));
         root.AppendChild(content);
+        root.AppendChild(overlay);
         root.AppendChild(drawer);
 
         // Our own style key keeps ContentControl's theme template from replacing this one.

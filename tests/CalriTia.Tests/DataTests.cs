@@ -41,6 +41,7 @@ public class DataTests
         Assert.True(FromString("1.0612.2023") > FromString("9.0512.2023"));
         Assert.False(v > FromString("7.0512.2023"));
         Assert.ThrowsAny<Exception>(() => FromString("-"));
+        Assert.NotNull(FromString(System.Diagnostics.FileVersionInfo.GetVersionInfo(typeof(Utils).Assembly.Location).FileVersion));
     }
 
     [Fact]

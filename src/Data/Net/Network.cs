@@ -149,7 +149,7 @@ public class Network : IDisposable
         {
             if (response.ContentType?.Equals("application/octet-stream") ?? false)
             {
-                var fileName = Utils.GetFileNameFromHeaders(response.Headers);
+                var fileName = Utils.GetFileNameFromHeaders(response.ContentHeaders);
                 result = new NetworkResult(networkRequest, fileName, response.RawBytes);
             }
             else

@@ -184,6 +184,11 @@ namespace CalriTia.Data.Sms
             if (!response.IsSuccessful)
             {
                 _app.Error($"SmsService->[{response.StatusCode}] {response.ErrorMessage}");
+                // With no HTTP exchange (unknown host, refused, timeout) only ErrorMessage tells why.
+                if (string.IsNullOrEmpty(response.StatusDescription))
+                {
+                    response.StatusDescription = response.ErrorMessage;
+                }
             }
             return response;
         }
