@@ -159,7 +159,7 @@ namespace CalriTia
         {
 			Vodafone?.DropToken();
 
-			AuthView?.Close();
+			var oldAuthView = AuthView;
 
 			var authView = new WindowAuth(UpdaterService);
 			// Captured before ActiveView is reassigned, because MainView returns null once
@@ -170,6 +170,7 @@ namespace CalriTia
 			authView.Show();
 
 			mainView?.Close();
+			oldAuthView?.Close();
 		}
 
 		public void GoMain(Domain.Company company)
@@ -178,7 +179,7 @@ namespace CalriTia
 			// window is built.
 			Net.CurrentCompany = company;
 
-			MainView?.Close();
+			var oldMainView = MainView;
 
 			var mainView = new WindowMain();
 			// Same ordering as GoAuth: capture the old window, show the new one, then close the
@@ -189,6 +190,7 @@ namespace CalriTia
 			mainView.Show();
 
 			authView?.Close();
+			oldMainView?.Close();
 		}
 
 		public void Info(string message, params object[] args)

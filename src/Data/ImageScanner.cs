@@ -61,7 +61,7 @@ namespace CalriTia.Data
         private void ClosePort()
         {
             // Drop partial bytes so they are not joined to the next reply.
-            _incomingBuffer.Clear();
+            lock (_incomingBuffer) _incomingBuffer.Clear();
             if (_port != null)
             {
                 try
@@ -140,22 +140,33 @@ namespace CalriTia.Data
 
             if (!_app.Running) return;
 
-            int available = _port.BytesToRead;
-
-            if (available <= 0) return;
-
-            byte[] buffer = new byte[available];
-            _port.Read(buffer, 0, available);
-
-            _incomingBuffer.AddRange(buffer);
-
-            // A reply counts as complete only when the buffer ends with 0x06 0x2E.
-            if (_incomingBuffer.Count >= 2
-                && _incomingBuffer[_incomingBuffer.Count - 2] == 0x06
-                && _incomingBuffer[_incomingBuffer.Count - 1] == 0x2E)
+            // The port that raised the event is locked as ClosePort locks it, so it is not closed
+            // or disposed while it is read, and the buffer is locked as its Clear calls lock it.
+            var port = (SerialPort)sender;
+            lock (port)
             {
-                ProcessJpeg(_incomingBuffer.ToArray());
-                _incomingBuffer.Clear();
+                if (!port.IsOpen) return;
+
+                int available = port.BytesToRead;
+
+                if (available <= 0) return;
+
+                byte[] buffer = new byte[available];
+                port.Read(buffer, 0, available);
+
+                lock (_incomingBuffer)
+                {
+                    _incomingBuffer.AddRange(buffer);
+
+                    // A reply counts as complete only when the buffer ends with 0x06 0x2E.
+                    if (_incomingBuffer.Count >= 2
+                        && _incomingBuffer[_incomingBuffer.Count - 2] == 0x06
+                        && _incomingBuffer[_incomingBuffer.Count - 1] == 0x2E)
+                    {
+                        ProcessJpeg(_incomingBuffer.ToArray());
+                        _incomingBuffer.Clear();
+                    }
+                }
             }
 
         }
@@ -189,7 +200,7 @@ namespace CalriTia.Data
         {
             // Clear the previous reply and image so a stale picture cannot satisfy the wait in
             // GetImage.
-            _incomingBuffer.Clear();
+            lock (_incomingBuffer) _incomingBuffer.Clear();
             _imageBuffer = null;
 
             try

@@ -24,7 +24,7 @@ internal class UpdaterService : IUpdaterService
         try
         {
             // With no updater present, no update is reported, since one could not be applied.
-            if (!File.Exists("Updater.exe"))
+            if (!File.Exists(Path.Combine(AppContext.BaseDirectory, "Updater.exe")))
                 return false;
 
             _cancellation = new CancellationTokenSource();
@@ -57,15 +57,15 @@ internal class UpdaterService : IUpdaterService
 
     public void StartUpdater()
     {
-        // This checks the base directory, but the process is started with a relative name, so it
-        // runs from the working directory.
+        // The updater is looked for and started in the base directory, whatever the working
+        // directory.
         if (!File.Exists(Path.Combine(AppContext.BaseDirectory, "Updater.exe")))
             return;
 
         try
         {
             // The updater gets the storage URL and this process's friendly name as its arguments.
-            Process.Start("Updater.exe", new string[]
+            Process.Start(Path.Combine(AppContext.BaseDirectory, "Updater.exe"), new string[]
             {
                 UrlStorage,
                 AppDomain.CurrentDomain.FriendlyName

@@ -75,15 +75,15 @@ public class Network : IDisposable
 
         NetworkResult result;
 
-        // ThrowOnAnyError is on, so transport failures surface as exceptions caught below and give
-        // a plain Error status.
+        // ThrowOnAnyError is off, so a failed HTTP status or transport error comes back in the
+        // response and is mapped to its status below.
         RestClientOptions restClientOptions = new()
         {
-            ThrowOnAnyError = true,
+            ThrowOnAnyError = false,
             MaxTimeout = _app.Conf.NetworkTimeout * 1000,
         };
 
-        var client = new RestClient(restClientOptions);
+        using var client = new RestClient(restClientOptions);
         ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
 
         var request = new RestRequest(
@@ -105,9 +105,9 @@ public class Network : IDisposable
                 }
                 catch (Exception e)
                 {
-                    // A failed file read is only logged; the request still goes out with no file
-                    // attached.
+                    // A failed file read is logged and fails the request, which is not sent.
                     _app.Error("Network->Request: ", e.Message);
+                    return new NetworkResult(networkRequest, NetworkStatus.Error, null);
                 }
             }
             else if (networkRequest.Body != null)
@@ -301,7 +301,7 @@ public class Network : IDisposable
                 await _app.Msal.MsalCheck();   
             }
 
-            var client = CreateRestClient();
+            using var client = CreateRestClient();
             RestResponse response;
             try
             {

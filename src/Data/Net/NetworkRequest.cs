@@ -57,8 +57,8 @@ public class NetworkRequest
 
     public NetworkRequest AddParameter(string name, string value)
     {
-        // Values are appended without URL encoding, so '&' or '=' in a value splits the query.
-        Url += (ParameterCount == 0 ? "?" : "&") + name + "=" + value;
+        // Values are URL-encoded, so '&', '=', ' ' or '#' in a value stays inside that value.
+        Url += (ParameterCount == 0 ? "?" : "&") + name + "=" + Uri.EscapeDataString(value);
         ParameterCount++;
         return this;
     }

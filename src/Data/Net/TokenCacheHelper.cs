@@ -28,11 +28,20 @@ internal static class TokenCacheHelper
         // The lock serializes file reads and writes across threads in this process only.
         lock (FileLock)
         {
-            args.TokenCache.DeserializeMsalV3(File.Exists(CacheFilePath)
-                ? ProtectedData.Unprotect(File.ReadAllBytes(CacheFilePath),
-                    null,
-                    DataProtectionScope.CurrentUser)
-                : null);
+            try
+            {
+                args.TokenCache.DeserializeMsalV3(File.Exists(CacheFilePath)
+                    ? ProtectedData.Unprotect(File.ReadAllBytes(CacheFilePath),
+                        null,
+                        DataProtectionScope.CurrentUser)
+                    : null);
+            }
+            catch (CryptographicException)
+            {
+                // A file saved by another Windows user of the same install cannot be decrypted by
+                // this user, so the cache starts empty and the user signs in again.
+                args.TokenCache.DeserializeMsalV3(null);
+            }
         }
     }
 

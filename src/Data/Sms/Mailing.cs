@@ -58,7 +58,7 @@ namespace CalriTia.Data.Sms
                 return new Mailing
                 {
                     Json = json,
-                    Id = json["id"].Value<int>(),
+                    Id = json["id"].Value<long>(),
                     StateKey = json["stateKey"].Value<string>(),
                     Name = json["name"].Value<string>(),
                     DateStart = json["startDate"].Value<DateTime>(),

@@ -59,7 +59,7 @@ namespace CalriTia.Data.Sms
             public int Id { get; set; }
             public string? Name { get; set; }
 
-            public override string ToString() => $"[{Id} {Name}";
+            public override string ToString() => $"[{Id}] {Name}";
         }
 
         #endregion
