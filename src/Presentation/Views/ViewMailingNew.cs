@@ -261,7 +261,7 @@ namespace CalriTia.Presentation.Views
                         var routeList = new List<string>();
                         string routeListTitle = string.Empty;
                         // Joins routes with commas and no spaces, e.g. ["12","7"] gives "12,7".
-                        for (int r = 0; r < routes.Count; r++)
+                        for (int r = 0; r < routes?.Count; r++)
                         {
                             routeListTitle += routes[r]?.ToString();
                             if (r + 1 < routes.Count)
@@ -323,7 +323,7 @@ namespace CalriTia.Presentation.Views
                 // Despite the column name, this counts workers marked IsActual in each settlement.
                 foreach (ViewSettlement item in SettlementItems)
                 {
-                    item.WorkerCountWithCard = WorkerItems.Count(w => w.ItemWorker.IsActual && w.Settlement.Equals(item));
+                    item.WorkerCountWithCard = WorkerItems.Count(w => w.ItemWorker.IsActual && item.Equals(w.Settlement));
                 }
                 return true;
             });
@@ -415,7 +415,7 @@ namespace CalriTia.Presentation.Views
                 WorkerItemsCurrent = new ObservableCollection<ViewWorker>();
                 // The rows are the same objects as in WorkerItems, so ticks made in this tab
                 // change WorkerItems directly. They are sorted by name.
-                foreach (ViewWorker worker in WorkerItems.Where(o => o.Settlement.Equals(CurrentSettlement)).OrderBy(o => o.Fio).ToList())
+                foreach (ViewWorker worker in WorkerItems.Where(o => CurrentSettlement.Equals(o.Settlement)).OrderBy(o => o.Fio).ToList())
                     WorkerItemsCurrent.Add(worker);
             });
             gridw.ItemsSource = WorkerItemsCurrent;
@@ -456,7 +456,7 @@ namespace CalriTia.Presentation.Views
                     if (list[i].Equals(SettlementItems[j]))
                     {
                         ViewSettlement settlement = SettlementItems[j];
-                        int checkedCount = WorkerItems.Count(o => o.Checked && o.Settlement.Equals(settlement));
+                        int checkedCount = WorkerItems.Count(o => o.Checked && settlement.Equals(o.Settlement));
                         settlement.WorkerCountTitle = $"{settlement.WorkerCount}" + (checkedCount > 0 ? $" ({Properties.Resources.mailing_new_assigned_for_title} {checkedCount})" : "");
                     }
                 }
@@ -480,7 +480,7 @@ namespace CalriTia.Presentation.Views
                 return;
             for (int i = 0; i < WorkerItems.Count; i++)
             {
-                if (WorkerItems[i].Settlement.Equals(settlement))
+                if (settlement.Equals(WorkerItems[i].Settlement))
                     WorkerItems[i].Checked = IsChecked;
             }
             RefreshSettlements(new List<ViewSettlement> { settlement });
@@ -493,7 +493,7 @@ namespace CalriTia.Presentation.Views
                 return;
             for (int i = 0; i < WorkerItems.Count; i++)
             {
-                if (WorkerItems[i].Settlement.Equals(settlement) && WorkerItems[i].ItemWorker.IsActual)
+                if (settlement.Equals(WorkerItems[i].Settlement) && WorkerItems[i].ItemWorker.IsActual)
                     WorkerItems[i].Checked = IsChecked;
             }
             RefreshSettlements(new List<ViewSettlement> { settlement });
@@ -506,7 +506,7 @@ namespace CalriTia.Presentation.Views
                 return;
             for (int i = 0; i < WorkerItems.Count; i++)
             {
-                if (WorkerItems[i].Settlement.Equals(settlement) && !WorkerItems[i].ItemWorker.IsActual)
+                if (settlement.Equals(WorkerItems[i].Settlement) && !WorkerItems[i].ItemWorker.IsActual)
                     WorkerItems[i].Checked = IsChecked;
             }
             RefreshSettlements(new List<ViewSettlement> { settlement });
@@ -524,8 +524,8 @@ namespace CalriTia.Presentation.Views
             List<ViewSettlement> settlements = SettlementItems.Where(o => o.ContainsRoutes(settlement.RouteList)).ToList();
             for (int i = 0; i < WorkerItems.Count; i++)
             {
-                // A worker without a settlement has a null Settlement here.
-                if (WorkerItems[i].Settlement.ContainsRoutes(settlement.RouteList) && WorkerItems[i].ItemWorker.IsActual)
+                // A worker without a settlement has a null Settlement here and is skipped.
+                if (WorkerItems[i].Settlement?.ContainsRoutes(settlement.RouteList) == true && WorkerItems[i].ItemWorker.IsActual)
                     WorkerItems[i].Checked = IsChecked;
             }
             RefreshSettlements(settlements);
@@ -755,7 +755,7 @@ namespace CalriTia.Presentation.Views
 
             public override string ToString()
             {
-                return $"{Settlement.Settlement} {Fio} {Checked}";
+                return $"{Settlement?.Settlement} {Fio} {Checked}";
             }
         }
     }

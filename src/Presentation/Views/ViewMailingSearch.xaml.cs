@@ -35,10 +35,10 @@ namespace CalriTia.Presentation.Views
             TextTotal.Visibility = TextNotFound.Visibility = Visibility.Hidden;
             this.performRefresh = performRefresh;
 
-            // Default range is the whole current month, for example 1 March to 31 March: the first
-            // day, plus one month, minus one day.
-            DtFrom.SelectedDate = new DateTime(DateTime.Now.Year, DateTime.Now.Month, 1);
-            DtTo.SelectedDate = new DateTime(DateTime.Now.Year, DateTime.Now.Month, 1).AddMonths(1).AddDays(-1);
+            // The remembered range is restored. Without one the default is the whole current month,
+            // for example 1 March to 31 March: the first day, plus one month, minus one day.
+            DtFrom.SelectedDate = app.Conf.LastMailingDtFrom ?? new DateTime(DateTime.Now.Year, DateTime.Now.Month, 1);
+            DtTo.SelectedDate = app.Conf.LastMailingDtTo ?? new DateTime(DateTime.Now.Year, DateTime.Now.Month, 1).AddMonths(1).AddDays(-1);
         }
 
         public void Dispose()
@@ -119,7 +119,8 @@ namespace CalriTia.Presentation.Views
             if (count > 0)
             {
                 TextNotFound.Visibility = Visibility.Collapsed;
-                Grid.Visibility = Visibility.Visible;
+                TextTotal.Text = $"{Properties.Resources.registry_total_title}: {count}";
+                TextTotal.Visibility = Grid.Visibility = Visibility.Visible;
                 ObservableCollection<ViewRow> rows = new ObservableCollection<ViewRow>();
                 foreach (Mailing mail in items)
                 {
@@ -149,7 +150,7 @@ namespace CalriTia.Presentation.Views
 
         /// <summary>
         /// Each date change is written to the config file right away. This also fires when the
-        /// constructor sets the default month.
+        /// constructor sets the remembered range or the default month.
         /// </summary>
         private void Dt_SelectedDateChanged(object sender, SelectionChangedEventArgs e)
         {

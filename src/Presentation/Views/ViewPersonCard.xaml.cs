@@ -208,10 +208,9 @@ namespace CalriTia.Presentation.Views
             
             app.MainView.SetLoading(false);
             
-            // For an existing card both requests must succeed; if the worker loads but the file
-            // list fails, resFileList is null and the card is shown without photos. On failure the
-            // failing result is passed to the error dialog, and a retry reloads both.
-            if (res1.Success && (Id.HasValue || res2.Success))
+            // For an existing card both requests must succeed. On failure the failing result is
+            // passed to the error dialog, and a retry reloads both.
+            if (res1.Success && (!Id.HasValue || res2.Success))
             {
                 ViewData();
                 invalidatedEnabled = true;
@@ -488,8 +487,8 @@ namespace CalriTia.Presentation.Views
             }
             if (Id.HasValue)
             {
-                // "id" is only added for an existing card; an overwrite after the INN check goes
-                // to editworker without it.
+                // "id" is added here for an existing card; for an overwrite after the INN check
+                // SaveData adds the id of the worker found.
                 values.Add("id", Id.Value);
             }
             if (TextCard.Text.Length > 0)
@@ -544,6 +543,7 @@ namespace CalriTia.Presentation.Views
                 // rather than edited; a positive id means the user agreed to overwrite that worker
                 // and the request goes to editworker with that id.
                 if (workerIdOverwrite == 0) workerIdOverwrite = null;
+                else dict["id"] = workerIdOverwrite.Value;
             }
 
             var workerId = workerIdOverwrite ?? Id;
@@ -919,7 +919,7 @@ namespace CalriTia.Presentation.Views
 
                         var values = new Dictionary<string, string>
                         {
-                            { "num", $"{worker.Inn}-{dt1:HHmm-ddMMyyyy}" },
+                            { "num", $"{worker.Inn}-{DateTime.Now:HHmm}-{dt1:ddMMyyyy}" },
                             { "dt1", dt1.ToString("dd.MM.yyyy") },
                             { "dt2", dt2.ToString("dd.MM.yyyy") },
                             { "inn", worker.Inn },

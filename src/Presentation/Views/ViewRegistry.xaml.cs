@@ -142,8 +142,8 @@ namespace CalriTia.Presentation.Views
                 // The year is read at request time. Changing the combo box has no effect until the
                 // next search.
                 req.AddParameter("year", GetCurrentYear().ToString());
+                result = await app.Net.Request(req);
             }
-            result = await app.Net.Request(req);
 
             app.MainView.SetLoading(false);
             // "Not found" stays visible until the registry request succeeds and the rows are

@@ -2,6 +2,7 @@ using CalriTia.Data.Net;
 using CalriTia.Presentation.Menu;
 using CalriTia.Presentation.Ui;
 using CalriTia.Properties;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
@@ -96,13 +97,13 @@ namespace CalriTia.Presentation.Views
                     var settlement = Utils.GetString(token, "addr_settlement");
                     // Entries without a settlement name are dropped, so they never reach the grid
                     // or the save path.
-                    if (settlement.Length > 0) {
+                    if (settlement?.Length > 0) {
                         var count = Utils.GetInt(token, "worker_count");
                         var routes = Utils.GetArray(token, "route_list");
                         var route = "";
                         // Joins routes with ", ", e.g. ["12","7"] becomes "12, 7"; ParseRouteList
-                        // splits that same text back on commas.
-                        for (int j=0; j<routes.Count; j++) {
+                        // splits that same text back on commas. A missing "route_list" gives "".
+                        for (int j=0; j<routes?.Count; j++) {
                             route += routes[j].ToString();
                             if (j + 1 < routes.Count) {
                                 route += ", ";
@@ -156,14 +157,14 @@ namespace CalriTia.Presentation.Views
             
         }
         /// <summary>
-        /// Quotes each route and joins with commas, e.g. ["3","5"] gives "\"3\",\"5\""; an empty
-        /// list gives an empty string, so the array is [].
+        /// Quotes and escapes each route and joins with commas, e.g. ["3","5"] gives "\"3\",\"5\"";
+        /// an empty list gives an empty string, so the array is [].
         /// </summary>
         private string RouteListToJson(List<string> list)
         {
             var result = string.Empty;
             for (int i=0; i<list.Count; i++) {
-                result += "\"" + list[i] + "\"";
+                result += JsonConvert.ToString(list[i]);
                 if (i + 1 < list.Count) {
                     result += ",";
                 }
@@ -178,10 +179,10 @@ namespace CalriTia.Presentation.Views
         private async void SaveRoute(string settlement, string value)
         {
             var list = ParseRouteList(value);
-            // The body is built by string concatenation, so settlement and route text are inserted
-            // without JSON escaping.
+            // The body is built by string concatenation; settlement and route text are quoted and
+            // escaped by JsonConvert.ToString.
             var data = "{ " +
-                "\"settlement_name\": \"" + settlement + "\", " +
+                "\"settlement_name\": " + JsonConvert.ToString(settlement) + ", " +
                 "\"route_list\": [" + RouteListToJson(list) + "]" +
                 " }";
             var request = NetworkRequest.BuildPost(app.Conf.NetworkUrl + "/hr/saveroutes/", data, -1);

@@ -46,7 +46,7 @@ namespace CalriTia.Presentation.Windows {
             ButtonSettings.IsEnabled = !value;
         }
 
-        public bool IsShadowed() => ViewShadow.Visibility == Visibility.Visible && ViewWait.Visibility != Visibility.Collapsed;
+        public bool IsShadowed() => ViewShadow.Visibility == Visibility.Visible && ViewWait.Visibility == Visibility.Collapsed;
 
         public void SetShadowed(bool value) {
             ViewShadow.Visibility = value ? Visibility.Visible : Visibility.Collapsed;

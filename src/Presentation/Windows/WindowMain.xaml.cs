@@ -107,8 +107,9 @@ public partial class WindowMain : Window, IDisposable, IWaitableWindow
 
     public bool IsShadowed()
     {
-        // Reports the shadow state together with the wait overlay.
-        return ViewShadow.Visibility == Visibility.Visible && ViewWait.Visibility != Visibility.Collapsed;
+        // Shadowed is the shadow without the wait overlay, as SetShadowed leaves it; SetLoading
+        // shows both.
+        return ViewShadow.Visibility == Visibility.Visible && ViewWait.Visibility == Visibility.Collapsed;
     }
 
     public void SetShadowed(bool value)
@@ -503,11 +504,19 @@ public partial class WindowMain : Window, IDisposable, IWaitableWindow
         var res = new TemplatePrintResult
             { Success = false, Name = templateName, Type = templateType, Values = values, OutFilePath = string.Empty };
             
-        if (templateType == 1)
-            res = await Print1(printerName, templateName, filePath, values, delayed);
+        try
+        {
+            if (templateType == 1)
+                res = await Print1(printerName, templateName, filePath, values, delayed);
 
-        if (templateType == 2)
-            res = await Print2(printerName, templateName, filePath, values, delayed);
+            if (templateType == 2)
+                res = await Print2(printerName, templateName, filePath, values, delayed);
+        }
+        catch (Exception)
+        {
+            // A print that throws returns the unsuccessful default, and loading is still hidden.
+            res.Success = false;
+        }
 
         SetLoading(false);
         return res;
@@ -660,6 +669,7 @@ public partial class WindowMain : Window, IDisposable, IWaitableWindow
         var template = Utils.LoadTemplate2(filePath);
         if (template == null) return res;
 
+        var printed = true;
         if (!delayed)
         {
             var printDocument = new System.Drawing.Printing.PrintDocument();
@@ -673,8 +683,8 @@ public partial class WindowMain : Window, IDisposable, IWaitableWindow
             
             printDocument.PrintPage += (object? sender, System.Drawing.Printing.PrintPageEventArgs e) => { OnPrintPage(templateName, template, values, e); };
 
-            // Print runs on a thread-pool thread, so OnPrintPage also runs there. Print exceptions
-            // are swallowed.
+            // Print runs on a thread-pool thread, so OnPrintPage also runs there. A print exception
+            // marks the result unsuccessful.
             await Task.Factory.StartNew(() =>
             {
                 try
@@ -683,6 +693,7 @@ public partial class WindowMain : Window, IDisposable, IWaitableWindow
                 }
                 catch (Exception)
                 {
+                    printed = false;
                 }
             });
 
@@ -708,7 +719,7 @@ public partial class WindowMain : Window, IDisposable, IWaitableWindow
         {
         }
 
-        res.Success = true;
+        res.Success = printed;
         return res;
     }
 
@@ -728,17 +739,18 @@ public partial class WindowMain : Window, IDisposable, IWaitableWindow
             for (int i = 1; i < 100; i++) {
                 int x = 0;
                 int y = i * 10;
-                var pen = new System.Drawing.Pen(System.Drawing.Brushes.Black, 1f);
+                using var pen = new System.Drawing.Pen(System.Drawing.Brushes.Black, 1f);
                     
                 g.DrawLine(pen, x, y, x + 10, y);
-                var format = new System.Drawing.StringFormat(System.Drawing.StringFormatFlags.NoWrap);
-                g.DrawString($"{i * 10}", new System.Drawing.Font("Arial", 10), System.Drawing.Brushes.Black, new System.Drawing.RectangleF(5, y -5, 15, 10), format);
+                using var format = new System.Drawing.StringFormat(System.Drawing.StringFormatFlags.NoWrap);
+                using var rulerFont = new System.Drawing.Font("Arial", 10);
+                g.DrawString($"{i * 10}", rulerFont, System.Drawing.Brushes.Black, new System.Drawing.RectangleF(5, y -5, 15, 10), format);
                     
                 x = i * 10;
                 y = 0;
                 g.DrawLine(pen, x, y, x, y + 10);
                 if(i > 1)
-                    g.DrawString($"{i * 10}", new System.Drawing.Font("Arial", 10), System.Drawing.Brushes.Black, new System.Drawing.RectangleF(x - 5, y, 15, 10), format);
+                    g.DrawString($"{i * 10}", rulerFont, System.Drawing.Brushes.Black, new System.Drawing.RectangleF(x - 5, y, 15, 10), format);
                     
             }
         }
@@ -747,8 +759,8 @@ public partial class WindowMain : Window, IDisposable, IWaitableWindow
         {
             if (row.Active)
             {
-                var font = new System.Drawing.Font("Arial", row.Size);
-                var solidBrush = new System.Drawing.SolidBrush(System.Drawing.Color.Black);
+                using var font = new System.Drawing.Font("Arial", row.Size);
+                using var solidBrush = new System.Drawing.SolidBrush(System.Drawing.Color.Black);
                 string text = values.ContainsKey(row.Name) ? values[row.Name] : string.Empty;
                 // The rotation turns around the page origin, not the text position. The reset
                 // after each row keeps angles from accumulating.
@@ -772,7 +784,8 @@ public partial class WindowMain : Window, IDisposable, IWaitableWindow
     private void ButtonRating_Click(object sender, RoutedEventArgs e)
     {
         MenuToggleButton.IsChecked = false;
-        GoViewReportMonth();
+        if (IsAllowGoToMenu())
+            GoViewReportMonth();
     }
 
     private void ButtonRegistry_Click(object sender, RoutedEventArgs e)
