@@ -116,9 +116,8 @@ namespace CalriTia.ViewModels.Dictionary {
             var result = await _app.Net.GetFields();
             _app.MainView.SetLoading(false);
             if (!result.IsSuccessful) {
-                // On retry the result of the repeated call is discarded and null is still
-                // returned, so callers never see data from a retried load.
-                if (_app.ShowDialogNetworkError(result, true)) await GetFieldsAsync();
+                // On retry the result of the repeated call is returned to the caller.
+                if (_app.ShowDialogNetworkError(result, true)) return await GetFieldsAsync();
                 return null;
             }
             FieldsSource = result.Data;
@@ -130,9 +129,8 @@ namespace CalriTia.ViewModels.Dictionary {
             var result = await _app.Net.AddFieldAsync(name);
             _app.MainView.SetLoading(false);
             if (!result.IsSuccessful) {
-                // The retried add may succeed on the server, yet this call still reports null to
-                // its caller.
-                if (_app.ShowDialogNetworkError(result, true)) await AddFieldAsync(name);
+                // The retried add's result is what this call reports to its caller.
+                if (_app.ShowDialogNetworkError(result, true)) return await AddFieldAsync(name);
                 return null;
             }
             return result.Data;
@@ -143,7 +141,7 @@ namespace CalriTia.ViewModels.Dictionary {
             var result = await _app.Net.DeleteFieldAsync(field.Id);
             _app.MainView.SetLoading(false);
             if (!result.IsSuccessful) {
-                if (_app.ShowDialogNetworkError(result, true)) await DeleteFieldAsync(field);
+                if (_app.ShowDialogNetworkError(result, true)) return await DeleteFieldAsync(field);
                 return false;
             }
             return true;
@@ -154,7 +152,7 @@ namespace CalriTia.ViewModels.Dictionary {
             var result = await _app.Net.AddPartAsync(field, name);
             _app.MainView.SetLoading(false);
             if (!result.IsSuccessful) {
-                if (_app.ShowDialogNetworkError(result, true)) await AddPartAsync(field, name);
+                if (_app.ShowDialogNetworkError(result, true)) return await AddPartAsync(field, name);
                 return null;
             }
             return result.Data;
@@ -165,7 +163,7 @@ namespace CalriTia.ViewModels.Dictionary {
             var result = await _app.Net.DeletePartAsync(part.Id);
             _app.MainView.SetLoading(false);
             if (!result.IsSuccessful) {
-                if (_app.ShowDialogNetworkError(result, true)) await DeletePartAsync(part);
+                if (_app.ShowDialogNetworkError(result, true)) return await DeletePartAsync(part);
                 return false;
             }
             return true;
@@ -176,7 +174,7 @@ namespace CalriTia.ViewModels.Dictionary {
             var result = await _app.Net.AddRowAsync(part, name);
             _app.MainView.SetLoading(false);
             if (!result.IsSuccessful) {
-                if (_app.ShowDialogNetworkError(result, true)) await AddRowAsync(part, name);
+                if (_app.ShowDialogNetworkError(result, true)) return await AddRowAsync(part, name);
                 return null;
             }
             return result.Data;
@@ -187,7 +185,7 @@ namespace CalriTia.ViewModels.Dictionary {
             var result = await _app.Net.DeleteRowAsync(row.Id);
             _app.MainView.SetLoading(false);
             if (!result.IsSuccessful) {
-                if (_app.ShowDialogNetworkError(result, true)) await DeleteRowAsync(row);
+                if (_app.ShowDialogNetworkError(result, true)) return await DeleteRowAsync(row);
                 return false;
             }
             return true;
@@ -198,7 +196,7 @@ namespace CalriTia.ViewModels.Dictionary {
             var result = await _app.Net.GetPlants();
             _app.MainView.SetLoading(false);
             if (!result.IsSuccessful) {
-                if (_app.ShowDialogNetworkError(result, true)) await GetPlantsAsync();
+                if (_app.ShowDialogNetworkError(result, true)) return await GetPlantsAsync();
                 return false;
             }
             UpdateTypes(result.Data!);
@@ -207,27 +205,32 @@ namespace CalriTia.ViewModels.Dictionary {
 
         public async void SaveRow(object obj) {
             _app.MainView.SetLoading(true);
+            var retried = false;
             try {
                 // Both early returns still pass through finally, so the loading indicator is
                 // always cleared.
                 if (!CheckForSave()) return;
                 if (!_app.ShowDialogConfirm(Properties.Resources.view_save_row_prompt)) return;
-                // The row is changed in memory before the server call, so after a failed save the
-                // row already holds the unsaved values.
-                CurrentRow.Count = Utils.ToInt(CountPlantsInRow);
-                CurrentRow.PlantSortId = SelectedSort!.Id;
-                var result = await _app.Net.SaveRow(CurrentRow, CurrentPartId);
+                // The new values go to the server in a copy and reach the row only after a
+                // successful save, so after a failed save the row still holds the saved values.
+                var row = new FieldRow { Id = CurrentRow.Id, Name = CurrentRow.Name, Count = Utils.ToInt(CountPlantsInRow), PlantSortId = SelectedSort!.Id };
+                var result = await _app.Net.SaveRow(row, CurrentPartId);
                 if (!result.IsSuccessful) {
-                    // The retry runs fire-and-forget inside async void; the finally below clears
-                    // the loading state before the retried save has finished.
-                    if (_app.ShowDialogNetworkError(result, true)) SaveRow(obj);
+                    // The retry runs fire-and-forget inside async void and clears the loading state
+                    // itself when it ends, so the finally below leaves it on.
+                    if (_app.ShowDialogNetworkError(result, true)) {
+                        retried = true;
+                        SaveRow(obj);
+                    }
                     return;
                 }
+                CurrentRow.Count = row.Count;
+                CurrentRow.PlantSortId = row.PlantSortId;
                 // Once the row holds the saved values this comparison finds no difference and
                 // hides the save button.
                 CheckChanges();
             } finally {
-                _app.MainView.SetLoading(false);
+                if (!retried) _app.MainView.SetLoading(false);
             }
         }
 
@@ -325,11 +328,11 @@ namespace CalriTia.ViewModels.Dictionary {
                 // the stored count, so clearing the text can mark the row as changed.
                 if (Utils.ToInt(countPlantsInRow) != CurrentRow.Count) changed = true;  // Сравниваем кол-во
                 else {
-                    // A row without a sort is looked up with id 0; when no type matches, only the
-                    // count decides whether the row changed.
+                    // A row without a sort is looked up with id 0; when no type matches and no sort
+                    // is picked, only the count decides whether the row changed.
                     var type = GetPlantTypeBySort(CurrentRow.PlantSortId ?? 0);
-                    if (type != null) 
-                        if (!(type.Id == SelectedType?.Id && CurrentRow.PlantSortId == SelectedSort?.Id)) changed = true;
+                    if (type != null || SelectedSort != null) 
+                        if (!(type?.Id == SelectedType?.Id && CurrentRow.PlantSortId == SelectedSort?.Id)) changed = true;
                 }
             }
             IsChangeData = changed;
