@@ -133,13 +133,13 @@ namespace CalriTia.ViewModels.Dictionary
                     {
                         return false;
                     }
-                    if (UnitType?.Id == 2 && value.Length > 6)
+                    if (UnitType?.Id == 2 && (value.Length > 6 || value.Contains(c)))
                     {
                         return false;
                     }
                     if (UnitType?.Id == 1)
                     {
-                        if (value.Contains(c) && value.Split(c)[1].Length > 3)
+                        if (value.Contains(c) && (value.Split(c)[0].Length > 3 || value.Split(c)[1].Length > 3))
                         {
                             return false;
                         }
@@ -264,23 +264,21 @@ namespace CalriTia.ViewModels.Dictionary
             {
                 if (CheckForSave() && _app.ShowDialogConfirm(Properties.Resources.view_save_tara_prompt))
                 {
-                    // The form values are copied into TaraSource before the request is sent. The
-                    // include list is rebuilt from the visible rows, and the placeholder "add" row
-                    // is skipped.
-                    CurrentTara.TaraSource.Prefix = Utils.ToInt(TaraPrefix);
-                    CurrentTara.TaraSource.Weight = GetWeight();
-                    CurrentTara.TaraSource.TaraIncludes.Clear();
+                    // The form values are sent in a copy of TaraSource and reach TaraSource only
+                    // after a successful save. The include list is rebuilt from the visible rows,
+                    // and the placeholder "add" row is skipped.
+                    Tara tara = new Tara { Id = CurrentTara.TaraSource.Id, Name = CurrentTara.TaraSource.Name, TaraTypeId = CurrentTara.TaraSource.TaraTypeId, Prefix = Utils.ToInt(TaraPrefix), Weight = GetWeight() };
                     foreach (InnerListModel item in GetInnerList())
                     {
-                        CurrentTara.TaraSource.TaraIncludes.Add(new TaraInclude
+                        tara.TaraIncludes.Add(new TaraInclude
                         {
                             Id = item.Id,
                             Count = Utils.ToInt(item.Count),
-                            TaraId = CurrentTara.TaraSource.Id,
+                            TaraId = tara.Id,
                             TaraIncludedId = item.SelectedTara.Id
                         });
                     }
-                    ResponseData<Tara> responseData = await _app.Net.TaraSave(CurrentTara.TaraSource);
+                    ResponseData<Tara> responseData = await _app.Net.TaraSave(tara);
                     if (!responseData.IsSuccessful)
                     {
                         if (_app.ShowDialogNetworkError(responseData))
@@ -292,6 +290,9 @@ namespace CalriTia.ViewModels.Dictionary
                     }
                     else
                     {
+                        CurrentTara.TaraSource.Prefix = tara.Prefix;
+                        CurrentTara.TaraSource.Weight = tara.Weight;
+                        CurrentTara.TaraSource.TaraIncludes = tara.TaraIncludes;
                         // The tree is reloaded instead of being patched locally, so the tree shows
                         // the server's copy of the record.
                         LoadCategory();
@@ -387,6 +388,7 @@ namespace CalriTia.ViewModels.Dictionary
             CurrentTara = null;
             IsChangeData = false;
             selectedIncludedTara.Clear();
+            InnerList.Clear();
             TaraModel taraModel = selectedItem as TaraModel;
             if (taraModel != null)
             {
@@ -551,7 +553,9 @@ namespace CalriTia.ViewModels.Dictionary
                 selectedIncludedTara.Add(t.Guid, t.SelectedTara.Id);
                 return true;
             }
-            return selectedIncludedTara[t.Guid] != t.SelectedTara.Id;
+            bool changed = selectedIncludedTara[t.Guid] != t.SelectedTara.Id;
+            selectedIncludedTara[t.Guid] = t.SelectedTara.Id;
+            return changed;
         }
 
         private List<IdNameModel> GetListForSelect()
@@ -714,8 +718,8 @@ namespace CalriTia.ViewModels.Dictionary
         }
 
         /// <summary>
-        /// The displayed number is converted to the new unit so the weight stays the same: 1.5 kg
-        /// becomes "1500" g. A value of zero or below is left as it is.
+        /// The displayed number is converted to the new unit so the weight stays the same, in whole
+        /// grams: 1.5 kg becomes "1500" g. A value of zero or below is left as it is.
         /// </summary>
         partial void OnUnitTypeChanged(Unit value)
         {
@@ -724,7 +728,7 @@ namespace CalriTia.ViewModels.Dictionary
                 double num = Utils.ToDouble(OwnWeight);
                 if (num > 0.0)
                 {
-                    OwnWeight = ((value.Id == 2) ? (num * 1000.0).ToString() : (num / 1000.0).ToString());
+                    OwnWeight = ((value.Id == 2) ? Math.Round(num * 1000.0).ToString() : (num / 1000.0).ToString());
                 }
             }
         }
