@@ -57,8 +57,9 @@ public class NetworkRequest
 
     public NetworkRequest AddParameter(string name, string value)
     {
-        // Values are URL-encoded, so '&', '=', ' ' or '#' in a value stays inside that value.
-        Url += (ParameterCount == 0 ? "?" : "&") + name + "=" + Uri.EscapeDataString(value);
+        // Values are URL-encoded, so '&', '=', ' ' or '#' in a value stays inside that value; a
+        // null value (e.g. a missing file version) is sent empty, as before.
+        Url += (ParameterCount == 0 ? "?" : "&") + name + "=" + Uri.EscapeDataString(value ?? string.Empty);
         ParameterCount++;
         return this;
     }

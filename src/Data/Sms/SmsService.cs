@@ -172,7 +172,7 @@ namespace CalriTia.Data.Sms
         /// </summary>
         private async Task<RestResponse> ExecuteAsync(RestRequest request)
         {
-            RestClient client = new RestClient(BaseUrl);
+            using RestClient client = new RestClient(BaseUrl);
 
             if (_token != null)
             {
