@@ -515,7 +515,6 @@ public partial class WindowMain : Window, IDisposable, IWaitableWindow
         catch (Exception)
         {
             // A print that throws returns the unsuccessful default, and loading is still hidden.
-            res.Success = false;
         }
 
         SetLoading(false);
