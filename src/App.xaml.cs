@@ -405,10 +405,10 @@ namespace CalriTia
 				view.WindowStartupLocation = (view.Owner == null) ? WindowStartupLocation.CenterScreen : WindowStartupLocation.CenterOwner;
 
 				if (ActiveView is IWaitableWindow v) v.SetShadowed(true);
-				var result1 = view.ShowDialog();
+				var dialogResult = view.ShowDialog();
 				if (ActiveView is IWaitableWindow v2) v2.SetShadowed(false);
 
-				return result1 == true;
+				return dialogResult == true;
 			}
 			else
             {
@@ -433,10 +433,10 @@ namespace CalriTia
 			view.WindowStartupLocation = (view.Owner == null) ? WindowStartupLocation.CenterScreen : WindowStartupLocation.CenterOwner;
 
 			if (ActiveView is IWaitableWindow v) v.SetShadowed(true);
-			var result1 = view.ShowDialog();
+			var dialogResult = view.ShowDialog();
 			if (ActiveView is IWaitableWindow v2) v2.SetShadowed(false);
 
-			return result1 == true;
+			return dialogResult == true;
 		}
 
 		public bool ShowDialogNetworkError(Result result)
@@ -454,10 +454,10 @@ namespace CalriTia
 			view.WindowStartupLocation = (view.Owner == null) ? WindowStartupLocation.CenterScreen : WindowStartupLocation.CenterOwner;
 
 			if (ActiveView is IWaitableWindow v) v.SetShadowed(true);
-			var result1 = view.ShowDialog();
+			var dialogResult = view.ShowDialog();
 			if (ActiveView is IWaitableWindow v2) v2.SetShadowed(false);
 
-			return result1 == true;
+			return dialogResult == true;
 		}
 
 		public DialogSettings.RESULT ShowDialogSettings()
