@@ -139,63 +139,63 @@ namespace CalriTia.Data
 
             try
             {
-                string conf = File.ReadAllText(System.IO.Path.Combine(_app.DataPath, CONFIG_FILE_NAME), System.Text.Encoding.UTF8);
+                string json = File.ReadAllText(System.IO.Path.Combine(_app.DataPath, CONFIG_FILE_NAME), System.Text.Encoding.UTF8);
 
-                var cData = JsonConvert.DeserializeObject<Config>(conf);
+                var loaded = JsonConvert.DeserializeObject<Config>(json);
 
                 // A file without NetworkUrl counts as unusable and returns false, so every setting
                 // is reset, not just this one.
-                if (!string.IsNullOrEmpty(cData.NetworkUrl))
+                if (!string.IsNullOrEmpty(loaded.NetworkUrl))
                 {
 
-                    bool saveFlag = false;
+                    bool needsSave = false;
 
-                    if (string.IsNullOrEmpty(cData.UiLanguage))
+                    if (string.IsNullOrEmpty(loaded.UiLanguage))
                     {
                         UiLanguage = DefaultUiLanguage;
-                        saveFlag = true;
+                        needsSave = true;
                     }
                     else
                     {
-                        UiLanguage = cData.UiLanguage;
+                        UiLanguage = loaded.UiLanguage;
                     }
 
-                    NetworkUrl = cData.NetworkUrl;
-                    NetworkTimeout = cData.NetworkTimeout;
+                    NetworkUrl = loaded.NetworkUrl;
+                    NetworkTimeout = loaded.NetworkTimeout;
 
-                    ScannerSerialPort = cData.ScannerSerialPort;
-                    ScannerSerialSpeed = cData.ScannerSerialSpeed;
-                    ScannerJpegQuality = cData.ScannerJpegQuality;
-                    ScannerGamma = cData.ScannerGamma;
-                    ScannerGain = cData.ScannerGain;
-                    ScannerWhite = cData.ScannerWhite;
-                    ScannerExposure = cData.ScannerExposure;
-                    ScannerLed = cData.ScannerLed;
+                    ScannerSerialPort = loaded.ScannerSerialPort;
+                    ScannerSerialSpeed = loaded.ScannerSerialSpeed;
+                    ScannerJpegQuality = loaded.ScannerJpegQuality;
+                    ScannerGamma = loaded.ScannerGamma;
+                    ScannerGain = loaded.ScannerGain;
+                    ScannerWhite = loaded.ScannerWhite;
+                    ScannerExposure = loaded.ScannerExposure;
+                    ScannerLed = loaded.ScannerLed;
 
-                    VodafoneUser = cData.VodafoneUser;
+                    VodafoneUser = loaded.VodafoneUser;
                     // The file holds the encrypted key. In memory it is kept decrypted.
-                    VodafoneKey = StringCipher.Decrypt(cData.VodafoneKey, "YOUR_CRYPT_PASSWORD");
-                    if (string.IsNullOrEmpty(cData.VodafoneKey))
+                    VodafoneKey = StringCipher.Decrypt(loaded.VodafoneKey, "YOUR_CRYPT_PASSWORD");
+                    if (string.IsNullOrEmpty(loaded.VodafoneKey))
                     {
                         VodafoneKey = DefaultVodafoneKey;
-                        saveFlag = true;
+                        needsSave = true;
                     }
 
-                    LastWorkerState = cData.LastWorkerState;
-                    LastWorkerPassportFrom = cData.LastWorkerPassportFrom;
-                    LastMailingDtFrom = cData.LastMailingDtFrom;
-                    LastMailingDtTo = cData.LastMailingDtTo;
+                    LastWorkerState = loaded.LastWorkerState;
+                    LastWorkerPassportFrom = loaded.LastWorkerPassportFrom;
+                    LastMailingDtFrom = loaded.LastMailingDtFrom;
+                    LastMailingDtTo = loaded.LastMailingDtTo;
 
-                    LastPrinterName = cData.LastPrinterName;
+                    LastPrinterName = loaded.LastPrinterName;
 
-                    LastDocYear = cData.LastDocYear;
-                    LastDocMonthList = cData.LastDocMonthList;
+                    LastDocYear = loaded.LastDocYear;
+                    LastDocMonthList = loaded.LastDocMonthList;
 
-                    UpdateUrl = cData.UpdateUrl;
+                    UpdateUrl = loaded.UpdateUrl;
 
                     // Rewrite the file when a language or key had to be filled in, so later starts
                     // read the completed values.
-                    if(saveFlag)
+                    if(needsSave)
                     {
                         SaveToFile();
                     }
@@ -223,11 +223,11 @@ namespace CalriTia.Data
             settings.NullValueHandling = NullValueHandling.Ignore;
 
             // Encrypt a shallow copy so the in-memory key stays decrypted after saving.
-            Config cData = (Config)this.MemberwiseClone();
+            Config copy = (Config)this.MemberwiseClone();
 
-            cData.VodafoneKey = StringCipher.Encrypt(cData.VodafoneKey, "YOUR_CRYPT_PASSWORD");
+            copy.VodafoneKey = StringCipher.Encrypt(copy.VodafoneKey, "YOUR_CRYPT_PASSWORD");
 
-            string confData = JsonConvert.SerializeObject(cData, Newtonsoft.Json.Formatting.Indented, settings);
+            string json = JsonConvert.SerializeObject(copy, Newtonsoft.Json.Formatting.Indented, settings);
 
             try
             {
@@ -240,7 +240,7 @@ namespace CalriTia.Data
                 }
                 catch { }
 
-                File.WriteAllText(System.IO.Path.Combine(_app.DataPath, CONFIG_FILE_NAME), confData, System.Text.Encoding.UTF8);
+                File.WriteAllText(System.IO.Path.Combine(_app.DataPath, CONFIG_FILE_NAME), json, System.Text.Encoding.UTF8);
 
                 return true;
             }
