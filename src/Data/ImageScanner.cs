@@ -175,14 +175,14 @@ namespace CalriTia.Data
         /// Placeholders are placed out of order on purpose. With all defaults the result is
         /// "IMGSNP0K8G90W0A1L0T;IMGSHP90J6F0L2591R0T1943B0M2P.".
         /// </summary>
-        private string BuildCommand(bool waitTrigger = false, bool led = true, bool aimerLines = false, int jpegQuality = 90, int gammaCompensation = 0, int gain = 8, int targerWhiteValue = 90, int exposure = 0x1EC2)
+        private string BuildCommand(bool waitTrigger = false, bool led = true, bool aimerLines = false, int jpegQuality = 90, int gammaCompensation = 0, int gain = 8, int targetWhiteValue = 90, int exposure = 0x1EC2)
         {
 
             string command = string.Format("IMGSNP{5}{6}{7}{3}{2}{1}{0};IMGSHP{4}6F0L2591R0T1943B0M2P."
                 , $"{Utils.ToInt(waitTrigger)}T"
                 , $"{Utils.ToInt(led)}L"
                 , $"{Utils.ToInt(aimerLines)}A"
-                , $"{targerWhiteValue}W"
+                , $"{targetWhiteValue}W"
                 , $"{jpegQuality}J"
                 , $"{gammaCompensation}K"
                 , $"{gain}G"
@@ -236,7 +236,7 @@ namespace CalriTia.Data
             {
                 if (!OpenPort()) return null;
 
-                string command = BuildCommand(waitTrigger: false, led: _app.Conf.ScannerLed, aimerLines: false, jpegQuality: _app.Conf.ScannerJpegQuality, gammaCompensation: _app.Conf.ScannerGamma, gain: _app.Conf.ScannerGain, targerWhiteValue: _app.Conf.ScannerWhite, exposure: _app.Conf.ScannerExposure);
+                string command = BuildCommand(waitTrigger: false, led: _app.Conf.ScannerLed, aimerLines: false, jpegQuality: _app.Conf.ScannerJpegQuality, gammaCompensation: _app.Conf.ScannerGamma, gain: _app.Conf.ScannerGain, targetWhiteValue: _app.Conf.ScannerWhite, exposure: _app.Conf.ScannerExposure);
 
                 if (!SendCommand(command)) return null;
 
