@@ -178,7 +178,7 @@ namespace CalriTia.Data
         private string BuildCommand(bool waitTrigger = false, bool led = true, bool aimerLines = false, int jpegQuality = 90, int gammaCompensation = 0, int gain = 8, int targetWhiteValue = 90, int exposure = 0x1EC2)
         {
 
-            string command = string.Format("IMGSNP{5}{6}{7}{3}{2}{1}{0};IMGSHP{4}6F0L2591R0T1943B0M2P."
+            return string.Format("IMGSNP{5}{6}{7}{3}{2}{1}{0};IMGSHP{4}6F0L2591R0T1943B0M2P."
                 , $"{Utils.ToInt(waitTrigger)}T"
                 , $"{Utils.ToInt(led)}L"
                 , $"{Utils.ToInt(aimerLines)}A"
@@ -187,8 +187,6 @@ namespace CalriTia.Data
                 , $"{gammaCompensation}K"
                 , $"{gain}G"
                 , ((exposure == 0x1EC2)? "": $"{exposure}E"));
-
-            return command;
         }
 
         /// <summary>

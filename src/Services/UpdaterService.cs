@@ -89,8 +89,7 @@ internal class UpdaterService : IUpdaterService
             {
                 // The version comes from the exe named after the app domain, looked up relative to
                 // the working directory.
-                var fi = FileVersionInfo.GetVersionInfo(AppDomain.CurrentDomain.FriendlyName + ".exe");
-                return fi.FileVersion;
+                return FileVersionInfo.GetVersionInfo(AppDomain.CurrentDomain.FriendlyName + ".exe").FileVersion;
             }
             catch (Exception)
             {
