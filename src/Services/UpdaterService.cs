@@ -40,11 +40,11 @@ internal class UpdaterService : IUpdaterService
             }
             using (var client = new HttpClient())
             {
-                var response = BuildVersion.FromString(await client.GetStringAsync(UrlVersion, _cancellation.Token));
+                var serverBuildVersion = BuildVersion.FromString(await client.GetStringAsync(UrlVersion, _cancellation.Token));
 
                 // Any error, such as a network failure or bad server text, falls through to the
                 // outer catch and reports no update.
-                if (currentBuildVersion == null || response > currentBuildVersion)
+                if (currentBuildVersion == null || serverBuildVersion > currentBuildVersion)
                     return true;
             }
         }
