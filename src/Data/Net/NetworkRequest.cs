@@ -13,7 +13,7 @@ public class NetworkRequest
     public readonly bool IsGet;
     public readonly int RequestId;
 
-    private int ParameterCount;
+    private int _parameterCount;
     public string? Url;
 
     private NetworkRequest(
@@ -34,7 +34,7 @@ public class NetworkRequest
         Body = body;
         // Counts '?' and '&' already in the URL, so AddParameter picks the right separator; a null
         // url throws here.
-        ParameterCount = url!.Count(o => o == '?') + url!.Count(o => o == '&');
+        _parameterCount = url!.Count(o => o == '?') + url!.Count(o => o == '&');
 
         FilePath = filePath;
         FileName = fileName;
@@ -59,8 +59,8 @@ public class NetworkRequest
     {
         // Values are URL-encoded, so '&', '=', ' ' or '#' in a value stays inside that value; a
         // null value (e.g. a missing file version) is sent empty, as before.
-        Url += (ParameterCount == 0 ? "?" : "&") + name + "=" + Uri.EscapeDataString(value ?? string.Empty);
-        ParameterCount++;
+        Url += (_parameterCount == 0 ? "?" : "&") + name + "=" + Uri.EscapeDataString(value ?? string.Empty);
+        _parameterCount++;
         return this;
     }
 

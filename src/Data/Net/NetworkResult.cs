@@ -51,10 +51,10 @@ public class NetworkResult
     /// Success needs both a JSON object and "result" equal to "1"; a missing field or non-JSON body
     /// becomes Error.
     /// </summary>
-    public NetworkResult(NetworkRequest request, string? Body)
+    public NetworkResult(NetworkRequest request, string? body)
     {
         Request = request;
-        Data = Body;
+        Data = body;
 
         try
         {
