@@ -79,8 +79,8 @@ public partial class WindowMain : Window, IDisposable, IWaitableWindow
             if (view != null)
             {
                 Root.Children.Add(view);
-                if (view is IView vv)
-                    SetMenu(vv.GetMenu());
+                if (view is IView menuView)
+                    SetMenu(menuView.GetMenu());
             }
 
             // Every view change closes the drawer and re-evaluates the back button.
@@ -551,7 +551,7 @@ public partial class WindowMain : Window, IDisposable, IWaitableWindow
         // ISO-8859-1 maps every byte to exactly one char and back, so the bytes-to-string-to-bytes
         // round trip keeps the saved RTF intact. Inserted values stay within ASCII because
         // RtfEncode escapes everything above 127.
-        var win1251 = System.Text.Encoding.GetEncoding("ISO-8859-1");
+        var latin1 = System.Text.Encoding.GetEncoding("ISO-8859-1");
 
         var range = new System.Windows.Documents.TextRange(rt.Document.ContentStart, rt.Document.ContentEnd);
         string rtfText;
@@ -560,7 +560,7 @@ public partial class WindowMain : Window, IDisposable, IWaitableWindow
             range.Save(stream, System.Windows.DataFormats.Rtf);
                 
             var mem = stream.ToArray();
-            rtfText = win1251.GetString(mem);
+            rtfText = latin1.GetString(mem);
         }
             
         foreach (string key in values.Keys.ToList())
@@ -573,7 +573,7 @@ public partial class WindowMain : Window, IDisposable, IWaitableWindow
             rtfText = rtfText.Replace(pattern, RtfEncode(replace ?? string.Empty));
         }
         
-        var mem2 = win1251.GetBytes(rtfText);
+        var mem2 = latin1.GetBytes(rtfText);
 
         var stream2 = new MemoryStream(mem2);
 
@@ -700,16 +700,16 @@ public partial class WindowMain : Window, IDisposable, IWaitableWindow
         
         try
         {
-            var values2 = new List<Template2Row>();
+            var rows = new List<Template2Row>();
             foreach (var row in template.List)
             {
                 // Fills each row's Value in place on the loaded template before it is serialized.
                 row.Value = values.ContainsKey(row.Name) ? values[row.Name] : string.Empty;
-                values2.Add(row);
+                rows.Add(row);
             }
                 
             var tmpOut = Path.GetTempPath() + Guid.NewGuid() + ".json";
-            var json = Utils.Template2ToJson(template.Landscape, values2);
+            var json = Utils.Template2ToJson(template.Landscape, rows);
                 
             File.WriteAllText(tmpOut, json);
             res.OutFilePath = tmpOut;
@@ -805,36 +805,36 @@ public partial class WindowMain : Window, IDisposable, IWaitableWindow
     {
         // Back works only from a person card opened with a parent view. A parent of any type not
         // listed does nothing.
-        if (CurrentView is not ViewPersonCard v || v.ParentView == null)
+        if (CurrentView is not ViewPersonCard card || card.ParentView == null)
             return;
 
-        var p = v.ParentView; 
+        var parent = card.ParentView; 
             
-        if (p is ViewMailingSearch)
+        if (parent is ViewMailingSearch)
             GoViewMailingSearch(false);
             
-        if (p is ViewMailingReports)
+        if (parent is ViewMailingReports)
             GoViewMailingReports();
             
-        if (p is ViewPersonSearch)
+        if (parent is ViewPersonSearch)
             GoViewPersonSearch();
             
-        if (p is ViewPersonTemplates)
+        if (parent is ViewPersonTemplates)
             GoViewPersonTemplates();
             
-        if (p is ViewRegistry)
+        if (parent is ViewRegistry)
             GoViewRegistry();
             
-        if (p is ViewReportBlack)
+        if (parent is ViewReportBlack)
             GoViewReportBlack();
             
-        if (p is ViewReportMonth)
+        if (parent is ViewReportMonth)
             GoViewReportMonth();
             
-        if (p is ViewReportSeason)
+        if (parent is ViewReportSeason)
             GoViewReportSeason();
             
-        if (p is ViewRoutes)
+        if (parent is ViewRoutes)
             GoViewRoutes();
             
     }
