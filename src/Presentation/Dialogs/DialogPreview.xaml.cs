@@ -24,10 +24,10 @@ public partial class DialogPreview : Window
     /// <summary>
     /// Initializes a new instance of the <see cref="DialogPreview"/> class.
     /// </summary>
-    public DialogPreview(string FilePath, bool isLocal)
+    public DialogPreview(string filePath, bool isLocal)
     {
         InitializeComponent();
-        filePath = FilePath;
+        this.filePath = filePath;
         this.isLocal = isLocal;
 
         TextMessage.Visibility = Visibility.Collapsed;

@@ -40,7 +40,7 @@ namespace CalriTia.Presentation.Menu
 			}
 			// "edit" is shown only while an existing person's card is open, and it is hidden again
 			// for any other view.
-			FindMenuItem("edit").IsVisible = (view is ViewPersonCard viewPersonCard2 && viewPersonCard2.Id.HasValue);
+			FindMenuItem("edit").IsVisible = (view is ViewPersonCard openCard && openCard.Id.HasValue);
 		}
 
 		public override bool OnMenuItemClick(UiMenuItem menuItem)
