@@ -30,10 +30,9 @@ namespace CalriTia.Presentation.Dialogs
 
 		private void Window_KeyUp(object sender, KeyEventArgs e)
 		{
-			Key key = e.Key;
 			// Return and Escape both close the dialog with a true result, because an alert has no
 			// negative answer.
-			if (key == Key.Return || key == Key.Escape)
+			if (e.Key == Key.Return || e.Key == Key.Escape)
 			{
 				ButtonOk_Click(sender, null);
 			}

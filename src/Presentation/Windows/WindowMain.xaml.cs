@@ -527,10 +527,7 @@ public partial class WindowMain : Window, IDisposable, IWaitableWindow
         foreach (char ch in input)
         {
             if (ch > 127)
-            {
-                string escapeSequence = @"\u" + ((short)ch) + "?";
-                result.Append(escapeSequence);
-            }
+                result.Append(@"\u" + (short)ch + "?");
             else
                 result.Append(ch);
         }
@@ -559,8 +556,7 @@ public partial class WindowMain : Window, IDisposable, IWaitableWindow
         {
             range.Save(stream, System.Windows.DataFormats.Rtf);
                 
-            var mem = stream.ToArray();
-            rtfText = latin1.GetString(mem);
+            rtfText = latin1.GetString(stream.ToArray());
         }
             
         foreach (string key in values.Keys.ToList())
@@ -573,15 +569,13 @@ public partial class WindowMain : Window, IDisposable, IWaitableWindow
             rtfText = rtfText.Replace(pattern, RtfEncode(replace ?? string.Empty));
         }
         
-        var mem2 = latin1.GetBytes(rtfText);
-
-        var stream2 = new MemoryStream(mem2);
+        var filledStream = new MemoryStream(latin1.GetBytes(rtfText));
 
         // Selecting everything first makes the load replace the whole document instead of
         // inserting at the caret.
         rt.SelectAll();
         // Insert the RTF stream content into the selection or document.
-        (rt.Selection).Load(stream2, System.Windows.DataFormats.Rtf);
+        rt.Selection.Load(filledStream, System.Windows.DataFormats.Rtf);
 
         // Sizes are device-independent units (1/96 inch). A column width equal to the page width
         // keeps the text in a single column.
