@@ -15,7 +15,7 @@ namespace CalriTia.Presentation.Dialogs
 
 		private void ButtonOk_Click(object sender, RoutedEventArgs e)
 		{
-			base.DialogResult = true;
+			DialogResult = true;
 		}
 
 		private void Window_PreviewKeyUp(object sender, KeyEventArgs e)
@@ -24,7 +24,7 @@ namespace CalriTia.Presentation.Dialogs
 			// child swallows the key.
 			if (e.Key == Key.Escape)
 			{
-				base.DialogResult = true;
+				DialogResult = true;
 			}
 		}
 

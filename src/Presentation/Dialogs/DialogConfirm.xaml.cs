@@ -15,12 +15,12 @@ namespace CalriTia.Presentation.Dialogs
 
 		private void ButtonYes_Click(object sender, RoutedEventArgs e)
 		{
-			base.DialogResult = true;
+			DialogResult = true;
 		}
 
 		private void ButtonNo_Click(object sender, RoutedEventArgs e)
 		{
-			base.DialogResult = false;
+			DialogResult = false;
 		}
 
 		private void Window_KeyUp(object sender, KeyEventArgs e)

@@ -35,14 +35,14 @@ namespace CalriTia.Presentation.Dialogs
 
 		private void ButtonOk_Click(object sender, RoutedEventArgs e)
 		{
-			base.DialogResult = true;
+			DialogResult = true;
 		}
 
 		private void Window_PreviewKeyUp(object sender, KeyEventArgs e)
 		{
 			if (e.Key == Key.Escape)
 			{
-				base.DialogResult = true;
+				DialogResult = true;
 			}
 		}
 

@@ -28,19 +28,19 @@ namespace CalriTia.Presentation.Dialogs
 		{
 			Result = ResultType.ResultFile;
 			// Callers read Result to tell File from Scan, because DialogResult is true for both.
-			base.DialogResult = true;
+			DialogResult = true;
 		}
 
 		private void Button_Scan_Click(object sender, RoutedEventArgs e)
 		{
 			Result = ResultType.ResultScanner;
-			base.DialogResult = true;
+			DialogResult = true;
 		}
 
 		private void Button_Close_Click(object sender, RoutedEventArgs e)
 		{
 			Result = ResultType.ResultNone;
-			base.DialogResult = false;
+			DialogResult = false;
 		}
 
 		private void Window_KeyUp(object sender, KeyEventArgs e)

@@ -25,12 +25,12 @@ namespace CalriTia.Presentation.Dialogs
 		{
 			// Result is set only on OK and stays null on Cancel or Escape.
 			Result = TextValue.Text;
-			base.DialogResult = true;
+			DialogResult = true;
 		}
 
 		private void ButtonNo_Click(object sender, RoutedEventArgs e)
 		{
-			base.DialogResult = false;
+			DialogResult = false;
 		}
 
 		private void Window_KeyUp(object sender, KeyEventArgs e)

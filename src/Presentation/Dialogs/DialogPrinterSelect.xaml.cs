@@ -35,12 +35,12 @@ namespace CalriTia.Presentation.Dialogs
 			Result = (string)ListPrinter.SelectedItem;
 			app.Conf.LastPrinterName = Result;
 			app.Conf.SaveToFile();
-			base.DialogResult = true;
+			DialogResult = true;
 		}
 
 		private void ButtonNo_Click(object sender, RoutedEventArgs e)
 		{
-			base.DialogResult = false;
+			DialogResult = false;
 		}
 
 		private void Window_KeyUp(object sender, KeyEventArgs e)

@@ -16,12 +16,12 @@ namespace CalriTia.Presentation.Dialogs
 
 		private void ButtonRetry_Click(object sender, RoutedEventArgs e)
 		{
-			base.DialogResult = true;
+			DialogResult = true;
 		}
 
 		private void ButtonCancel_Click(object sender, RoutedEventArgs e)
 		{
-			base.DialogResult = false;
+			DialogResult = false;
 		}
 
 		private void Window_KeyUp(object sender, KeyEventArgs e)

@@ -41,7 +41,7 @@ namespace CalriTia.Presentation.Dialogs
 			app.Conf.SaveToFile();
 
 			Result = RESULT.SAVE;
-			base.DialogResult = true;
+			DialogResult = true;
 		}
 	}
 }

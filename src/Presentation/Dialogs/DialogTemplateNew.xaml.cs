@@ -59,12 +59,12 @@ namespace CalriTia.Presentation.Dialogs
 			// The short name has no extension, as the listed DataRow.Name, so the templates view
 			// finds an existing template by it. FullName, with the extension, is the upload name.
 			Result = new ResultValue { ShortName = name, FullName = $"template{type}_{name}{ext}", FilePath = filePath };
-			base.DialogResult = true;
+			DialogResult = true;
 		}
 
 		private void ButtonNo_Click(object sender, RoutedEventArgs e)
 		{
-			base.DialogResult = false;
+			DialogResult = false;
 		}
 
 		private void Window_KeyUp(object sender, KeyEventArgs e)

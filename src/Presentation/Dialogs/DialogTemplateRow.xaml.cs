@@ -48,12 +48,12 @@ namespace CalriTia.Presentation.Dialogs
 			}
 			Result = new Template2Row((string)item.Tag, CheckActive.IsChecked == true, Utils.ToInt(TextX.Text), Utils.ToInt(TextY.Text),
 				Utils.ToInt(TextSize.Text), Utils.ToInt(TextAngle.Text));
-			base.DialogResult = true;
+			DialogResult = true;
 		}
 
 		private void ButtonNo_Click(object sender, RoutedEventArgs e)
 		{
-			base.DialogResult = false;
+			DialogResult = false;
 		}
 
 		private void Window_KeyUp(object sender, KeyEventArgs e)

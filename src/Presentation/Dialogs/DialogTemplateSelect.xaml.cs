@@ -68,7 +68,7 @@ namespace CalriTia.Presentation.Dialogs
 				TemplateDt = months.Select(m => new DateTime(year, m, 1)).ToArray(),
 				Delayed = delayed
 			};
-			base.DialogResult = true;
+			DialogResult = true;
 		}
 
 		private void ButtonYes_Click(object sender, RoutedEventArgs e)
@@ -83,7 +83,7 @@ namespace CalriTia.Presentation.Dialogs
 
 		private void ButtonNo_Click(object sender, RoutedEventArgs e)
 		{
-			base.DialogResult = false;
+			DialogResult = false;
 		}
 
 		private void Window_KeyUp(object sender, KeyEventArgs e)
