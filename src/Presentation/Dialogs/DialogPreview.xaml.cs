@@ -9,9 +9,6 @@ using CalriTia.Presentation.Ui;
 
 namespace CalriTia.Presentation.Dialogs;
 
-/// <summary>
-/// Class DialogPreview.
-/// </summary>
 public partial class DialogPreview : Window
 {
     private readonly App app = Instance;
@@ -123,22 +120,10 @@ public partial class DialogPreview : Window
 
     #region Nested Types
 
-    /// <summary>
-    /// Structure ResultValue.
-    /// </summary>
     public struct ResultValue
     {
-        /// <summary>
-        /// The file path
-        /// </summary>
         public string FilePath;
-        /// <summary>
-        /// The is local
-        /// </summary>
         public bool IsLocal;
-        /// <summary>
-        /// The invalidated
-        /// </summary>
         public bool Invalidated;
     }
 
