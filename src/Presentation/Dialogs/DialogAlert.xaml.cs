@@ -15,7 +15,7 @@ namespace CalriTia.Presentation.Dialogs
 
 		private void ButtonOk_Click(object sender, RoutedEventArgs e)
 		{
-			base.DialogResult = true;
+			DialogResult = true;
 		}
 
 		private void Window_PreviewKeyUp(object sender, KeyEventArgs e)
@@ -24,16 +24,15 @@ namespace CalriTia.Presentation.Dialogs
 			// child swallows the key.
 			if (e.Key == Key.Escape)
 			{
-				base.DialogResult = true;
+				DialogResult = true;
 			}
 		}
 
 		private void Window_KeyUp(object sender, KeyEventArgs e)
 		{
-			Key key = e.Key;
 			// Return and Escape both close the dialog with a true result, because an alert has no
 			// negative answer.
-			if (key == Key.Return || key == Key.Escape)
+			if (e.Key == Key.Return || e.Key == Key.Escape)
 			{
 				ButtonOk_Click(sender, null);
 			}

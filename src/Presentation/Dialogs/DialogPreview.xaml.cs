@@ -9,9 +9,6 @@ using CalriTia.Presentation.Ui;
 
 namespace CalriTia.Presentation.Dialogs;
 
-/// <summary>
-/// Class DialogPreview.
-/// </summary>
 public partial class DialogPreview : Window
 {
     private readonly App app = Instance;
@@ -24,10 +21,10 @@ public partial class DialogPreview : Window
     /// <summary>
     /// Initializes a new instance of the <see cref="DialogPreview"/> class.
     /// </summary>
-    public DialogPreview(string FilePath, bool isLocal)
+    public DialogPreview(string filePath, bool isLocal)
     {
         InitializeComponent();
-        filePath = FilePath;
+        this.filePath = filePath;
         this.isLocal = isLocal;
 
         TextMessage.Visibility = Visibility.Collapsed;
@@ -123,22 +120,10 @@ public partial class DialogPreview : Window
 
     #region Nested Types
 
-    /// <summary>
-    /// Structure ResultValue.
-    /// </summary>
     public struct ResultValue
     {
-        /// <summary>
-        /// The file path
-        /// </summary>
         public string FilePath;
-        /// <summary>
-        /// The is local
-        /// </summary>
         public bool IsLocal;
-        /// <summary>
-        /// The invalidated
-        /// </summary>
         public bool Invalidated;
     }
 
