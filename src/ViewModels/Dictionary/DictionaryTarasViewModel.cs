@@ -114,14 +114,14 @@ namespace CalriTia.ViewModels.Dictionary
         {
             if (value?.Length > 0)
             {
-                char c = Convert.ToChar(Thread.CurrentThread.CurrentCulture.NumberFormat.NumberDecimalSeparator);
-                if (value.Length > 1 && value.Last() == c)
+                char separator = Convert.ToChar(Thread.CurrentThread.CurrentCulture.NumberFormat.NumberDecimalSeparator);
+                if (value.Length > 1 && value.Last() == separator)
                 {
                     if (UnitType?.Id == 2)
                     {
                         return false;
                     }
-                    if (!value.Substring(0, value.Length - 1).Contains(c))
+                    if (!value.Substring(0, value.Length - 1).Contains(separator))
                     {
                         return true;
                     }
@@ -129,21 +129,21 @@ namespace CalriTia.ViewModels.Dictionary
                 else
                 {
                     // A leading zero is accepted only when the separator follows it, as in "0.5".
-                    if (value?.Length > 1 && value[0] == '0' && value[1] != c)
+                    if (value?.Length > 1 && value[0] == '0' && value[1] != separator)
                     {
                         return false;
                     }
-                    if (UnitType?.Id == 2 && (value.Length > 6 || value.Contains(c)))
+                    if (UnitType?.Id == 2 && (value.Length > 6 || value.Contains(separator)))
                     {
                         return false;
                     }
                     if (UnitType?.Id == 1)
                     {
-                        if (value.Contains(c) && (value.Split(c)[0].Length > 3 || value.Split(c)[1].Length > 3))
+                        if (value.Contains(separator) && (value.Split(separator)[0].Length > 3 || value.Split(separator)[1].Length > 3))
                         {
                             return false;
                         }
-                        if (!value.Contains(c) && value.Length > 3)
+                        if (!value.Contains(separator) && value.Length > 3)
                         {
                             return false;
                         }
@@ -169,44 +169,44 @@ namespace CalriTia.ViewModels.Dictionary
         {
             _app.MainView.SetLoading(true);
             TaraCategories.Clear();
-            ResponseData<List<TaraCategory>> c = await _app.Net.GetTaraCategory();
+            ResponseData<List<TaraCategory>> responseData = await _app.Net.GetTaraCategory();
             _app.MainView.SetLoading(false);
-            if (!c.IsSuccessful)
+            if (!responseData.IsSuccessful)
             {
-                if (_app.ShowDialogNetworkError(c))
+                if (_app.ShowDialogNetworkError(responseData))
                 {
                     LoadCategory();
                 }
             }
             else
             {
-                for (int i = 0; i < c.Data.Count; i++)
+                for (int i = 0; i < responseData.Data.Count; i++)
                 {
-                    TaraCategories.Add(new TaraCategoryModel(c.Data[i], new TreePathId { TreeId = $"{i}", TreePath = c.Data[i].Name ?? "" }));
+                    TaraCategories.Add(new TaraCategoryModel(responseData.Data[i], new TreePathId { TreeId = $"{i}", TreePath = responseData.Data[i].Name ?? "" }));
                 }
                 // After a reload, the tara that was being edited is selected again and its
                 // category and subcategory are expanded, so it stays in view after a save.
                 if (CurrentTara != null)
                 {
-                    bool flag = false;
+                    bool found = false;
                     TaraSubCategoryModel selectedSubCategory = null;
-                    foreach (TaraCategoryModel items in TaraCategories)
+                    foreach (TaraCategoryModel category in TaraCategories)
                     {
-                        foreach (TaraSubCategoryModel subItem in items.TaraSubCategories)
+                        foreach (TaraSubCategoryModel subItem in category.TaraSubCategories)
                         {
                             TaraModel taraModel = subItem?.Taras?.FirstOrDefault((TaraModel x) => x.Id == CurrentTara.Id);
                             if (taraModel != null)
                             {
                                 taraModel.IsSelected = true;
-                                flag = true;
+                                found = true;
                                 selectedSubCategory = subItem;
                                 break;
                             }
                         }
-                        if (flag)
+                        if (found)
                         {
-                            items.IsExpanded = flag;
-                            selectedSubCategory.IsExpanded = flag;
+                            category.IsExpanded = found;
+                            selectedSubCategory.IsExpanded = found;
                             break;
                         }
                     }
@@ -236,9 +236,9 @@ namespace CalriTia.ViewModels.Dictionary
                 }
                 else
                 {
-                    foreach (TaraCategoryModel items in TaraCategories)
+                    foreach (TaraCategoryModel category in TaraCategories)
                     {
-                        foreach (TaraSubCategoryModel subItem in items.TaraSubCategories)
+                        foreach (TaraSubCategoryModel subItem in category.TaraSubCategories)
                         {
                             TaraModel taraModel = subItem.Taras.FirstOrDefault((TaraModel x) => x.Id == tara.Id);
                             if (taraModel != null)
@@ -318,16 +318,16 @@ namespace CalriTia.ViewModels.Dictionary
         [RelayCommand]
         private void DeleteInner(object obj)
         {
-            InnerListModel t = obj as InnerListModel;
-            if (t != null && _app.ShowDialogConfirm(Properties.Resources.view_delete_inner_tara_prompt))
+            InnerListModel row = obj as InnerListModel;
+            if (row != null && _app.ShowDialogConfirm(Properties.Resources.view_delete_inner_tara_prompt))
             {
-                t.PropertyChanged -= T_PropertyChanged;
-                if (selectedIncludedTara.ContainsKey(t.Guid))
+                row.PropertyChanged -= InnerRow_PropertyChanged;
+                if (selectedIncludedTara.ContainsKey(row.Guid))
                 {
-                    selectedIncludedTara.Remove(t.Guid);
+                    selectedIncludedTara.Remove(row.Guid);
                 }
-                InnerList.Remove(t);
-                if (t.SelectedTara != null)
+                InnerList.Remove(row);
+                if (row.SelectedTara != null)
                 {
                     UpdateListsForSelect();
                 }
@@ -338,15 +338,15 @@ namespace CalriTia.ViewModels.Dictionary
         [RelayCommand]
         private void AddInner(object obj)
         {
-            InnerListModel t = obj as InnerListModel;
+            InnerListModel row = obj as InnerListModel;
             // A new row is allowed only while some lower-level tara is still unpicked. The clicked
             // placeholder becomes a real row, and a new placeholder is inserted at the top.
-            if (t != null && taraSelect?.Count > GetInnerList().Count())
+            if (row != null && taraSelect?.Count > GetInnerList().Count())
             {
                 List<IdNameModel> listForSelect = GetListForSelect();
-                t.IsAdd = false;
-                t.UpdateTaraForSelect(listForSelect, null);
-                t.PropertyChanged += T_PropertyChanged;
+                row.IsAdd = false;
+                row.UpdateTaraForSelect(listForSelect, null);
+                row.PropertyChanged += InnerRow_PropertyChanged;
                 InnerList.Insert(0, new InnerListModel
                 {
                     IsAdd = true
@@ -397,16 +397,16 @@ namespace CalriTia.ViewModels.Dictionary
                     // Picking the "add" entry asks for a name of up to 20 characters. A name that
                     // already exists under the same parent, or an empty name, clears the selection
                     // instead of adding.
-                    string text = _app.ShowDialogInput(Properties.Resources.view_taras_add_tara_prompt, "", 20);
-                    if (!string.IsNullOrEmpty(text))
+                    string name = _app.ShowDialogInput(Properties.Resources.view_taras_add_tara_prompt, "", 20);
+                    if (!string.IsNullOrEmpty(name))
                     {
-                        if (NameExist(text, taraModel.ParentId))
+                        if (NameExist(name, taraModel.ParentId))
                         {
                             _app.ShowDialogAlert(Properties.Resources.view_taras_name_exist);
                             taraModel.IsSelected = false;
                             return;
                         }
-                        AddNewTaraAsync(taraModel, text);
+                        AddNewTaraAsync(taraModel, name);
                         return;
                     }
                     taraModel.IsSelected = false;
@@ -429,9 +429,9 @@ namespace CalriTia.ViewModels.Dictionary
 
         private bool NameExist(string name, int parentId)
         {
-            foreach (TaraCategoryModel items in TaraCategories)
+            foreach (TaraCategoryModel category in TaraCategories)
             {
-                foreach (TaraSubCategoryModel subItem in items.TaraSubCategories)
+                foreach (TaraSubCategoryModel subItem in category.TaraSubCategories)
                 {
                     if (subItem.ParentId == parentId && subItem?.Taras?.Any((TaraModel x) => x.Title == name) == true)
                     {
@@ -454,12 +454,12 @@ namespace CalriTia.ViewModels.Dictionary
             {
                 IsAdd = true
             });
-            foreach (TaraInclude taraInclud in CurrentTara.TaraSource.TaraIncludes)
+            foreach (TaraInclude taraInclude in CurrentTara.TaraSource.TaraIncludes)
             {
-                InnerListModel innerListModel = new InnerListModel(taraInclud);
-                IdNameModel idNameModel = taraSelect.FirstOrDefault((IdNameModel x) => x.Id == taraInclud.TaraIncludedId);
+                InnerListModel innerListModel = new InnerListModel(taraInclude);
+                IdNameModel idNameModel = taraSelect.FirstOrDefault((IdNameModel x) => x.Id == taraInclude.TaraIncludedId);
                 innerListModel.UpdateTaraForSelect(taraSelect, idNameModel);
-                innerListModel.PropertyChanged += T_PropertyChanged;
+                innerListModel.PropertyChanged += InnerRow_PropertyChanged;
                 InnerList.Add(innerListModel);
                 if (idNameModel != null)
                 {
@@ -493,7 +493,7 @@ namespace CalriTia.ViewModels.Dictionary
         /// isProccess blocks re-entry: UpdateListsForSelect resets each row's items, and that
         /// raises SelectedTara on those rows again.
         /// </summary>
-        private void T_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        private void InnerRow_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             if (isProccess)
             {
@@ -542,31 +542,31 @@ namespace CalriTia.ViewModels.Dictionary
         /// Records the row's choice and returns true only when it is new or changed, which tells
         /// the caller the other rows' lists need rebuilding.
         /// </summary>
-        private bool UpdateSelectIncludedTara(InnerListModel t)
+        private bool UpdateSelectIncludedTara(InnerListModel row)
         {
-            if (t.SelectedTara == null)
+            if (row.SelectedTara == null)
             {
                 return false;
             }
-            if (!selectedIncludedTara.ContainsKey(t.Guid))
+            if (!selectedIncludedTara.ContainsKey(row.Guid))
             {
-                selectedIncludedTara.Add(t.Guid, t.SelectedTara.Id);
+                selectedIncludedTara.Add(row.Guid, row.SelectedTara.Id);
                 return true;
             }
-            bool changed = selectedIncludedTara[t.Guid] != t.SelectedTara.Id;
-            selectedIncludedTara[t.Guid] = t.SelectedTara.Id;
+            bool changed = selectedIncludedTara[row.Guid] != row.SelectedTara.Id;
+            selectedIncludedTara[row.Guid] = row.SelectedTara.Id;
             return changed;
         }
 
         private List<IdNameModel> GetListForSelect()
         {
-            List<int> sel = selectedIncludedTara.Select((KeyValuePair<Guid, int> x) => x.Value).ToList();
+            List<int> selectedIds = selectedIncludedTara.Select((KeyValuePair<Guid, int> x) => x.Value).ToList();
             List<IdNameModel> list = taraSelect;
             if (list == null)
             {
                 return null;
             }
-            return list.Where((IdNameModel x) => !sel.Contains(x.Id)).ToList();
+            return list.Where((IdNameModel x) => !selectedIds.Contains(x.Id)).ToList();
         }
 
         /// <summary>
@@ -575,9 +575,9 @@ namespace CalriTia.ViewModels.Dictionary
         /// </summary>
         private List<IdNameModel> GetTaraByLevel(int level)
         {
-            foreach (TaraCategoryModel items in TaraCategories)
+            foreach (TaraCategoryModel category in TaraCategories)
             {
-                foreach (TaraSubCategoryModel subItem in items.TaraSubCategories)
+                foreach (TaraSubCategoryModel subItem in category.TaraSubCategories)
                 {
                     if (subItem?.Taras?.Any((TaraModel x) => x.Level == level) == true)
                     {
@@ -639,31 +639,31 @@ namespace CalriTia.ViewModels.Dictionary
         /// </summary>
         private void CheckChanges()
         {
-            bool isChangeData = false;
+            bool changed = false;
             if (CurrentTara?.TaraSource != null)
             {
                 if (CurrentTara.TaraSource.Prefix != Utils.ToInt(TaraPrefix))
                 {
-                    isChangeData = true;
+                    changed = true;
                 }
                 else if (OwnWeight?.Length > 0)
                 {
-                    double num = ((UnitType?.Id == 2) ? (Utils.ToDouble(OwnWeight) / 1000.0) : Utils.ToDouble(OwnWeight));
-                    if (CurrentTara.TaraSource.Weight != num)
+                    double weight = ((UnitType?.Id == 2) ? (Utils.ToDouble(OwnWeight) / 1000.0) : Utils.ToDouble(OwnWeight));
+                    if (CurrentTara.TaraSource.Weight != weight)
                     {
-                        isChangeData = true;
+                        changed = true;
                     }
                 }
-                if (CurrentTara.Level > 1 && !isChangeData && CurrentTara.TaraSource.TaraIncludes != null)
+                if (CurrentTara.Level > 1 && !changed && CurrentTara.TaraSource.TaraIncludes != null)
                 {
                     IEnumerable<InnerListModel> innerList = GetInnerList();
                     if (CurrentTara.TaraSource.TaraIncludes.Count != innerList.Count())
                     {
-                        isChangeData = true;
+                        changed = true;
                     }
                     else if (innerList.Any((InnerListModel x) => x.Id == 0))
                     {
-                        isChangeData = true;
+                        changed = true;
                     }
                     else
                     {
@@ -676,17 +676,17 @@ namespace CalriTia.ViewModels.Dictionary
                                 {
                                     continue;
                                 }
-                                isChangeData = true;
+                                changed = true;
                             }
                             else
                             {
-                                isChangeData = true;
+                                changed = true;
                             }
                         }
                     }
                 }
             }
-            IsChangeData = isChangeData;
+            IsChangeData = changed;
         }
 
         /// <summary>
@@ -725,10 +725,10 @@ namespace CalriTia.ViewModels.Dictionary
         {
             if (OwnWeight?.Length > 0)
             {
-                double num = Utils.ToDouble(OwnWeight);
-                if (num > 0.0)
+                double weight = Utils.ToDouble(OwnWeight);
+                if (weight > 0.0)
                 {
-                    OwnWeight = ((value.Id == 2) ? Math.Round(num * 1000.0).ToString() : (num / 1000.0).ToString());
+                    OwnWeight = ((value.Id == 2) ? Math.Round(weight * 1000.0).ToString() : (weight / 1000.0).ToString());
                 }
             }
         }
