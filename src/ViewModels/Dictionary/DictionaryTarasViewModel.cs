@@ -151,7 +151,7 @@ namespace CalriTia.ViewModels.Dictionary
                 }
                 // Every case that is not rejected above still has to parse as a double in the
                 // current culture.
-                if (double.TryParse(value, out double r))
+                if (double.TryParse(value, out _))
                 {
                     return true;
                 }
@@ -194,7 +194,7 @@ namespace CalriTia.ViewModels.Dictionary
                     {
                         foreach (TaraSubCategoryModel subItem in category.TaraSubCategories)
                         {
-                            TaraModel taraModel = subItem?.Taras?.FirstOrDefault((TaraModel x) => x.Id == CurrentTara.Id);
+                            TaraModel taraModel = subItem?.Taras?.FirstOrDefault(x => x.Id == CurrentTara.Id);
                             if (taraModel != null)
                             {
                                 taraModel.IsSelected = true;
@@ -240,7 +240,7 @@ namespace CalriTia.ViewModels.Dictionary
                     {
                         foreach (TaraSubCategoryModel subItem in category.TaraSubCategories)
                         {
-                            TaraModel taraModel = subItem.Taras.FirstOrDefault((TaraModel x) => x.Id == tara.Id);
+                            TaraModel taraModel = subItem.Taras.FirstOrDefault(x => x.Id == tara.Id);
                             if (taraModel != null)
                             {
                                 subItem.Taras.Remove(taraModel);
@@ -312,7 +312,7 @@ namespace CalriTia.ViewModels.Dictionary
         /// </summary>
         private IEnumerable<InnerListModel> GetInnerList()
         {
-            return InnerList.Where((InnerListModel x) => !x.IsAdd).ToList();
+            return InnerList.Where(x => !x.IsAdd).ToList();
         }
 
         [RelayCommand]
@@ -369,7 +369,7 @@ namespace CalriTia.ViewModels.Dictionary
         {
             // Both fields must be filled, and every real inner row needs a chosen tara and a count
             // that is not zero.
-            if (string.IsNullOrEmpty(OwnWeight) || string.IsNullOrEmpty(TaraPrefix) || InnerList.Any((InnerListModel x) => !x.IsAdd && (Utils.ToInt(x.Count) == 0 || x.SelectedTara == null)))
+            if (string.IsNullOrEmpty(OwnWeight) || string.IsNullOrEmpty(TaraPrefix) || InnerList.Any(x => !x.IsAdd && (Utils.ToInt(x.Count) == 0 || x.SelectedTara == null)))
             {
                 _app.ShowDialogAlert(Properties.Resources.dialog_not_all_data_enter);
                 return false;
@@ -433,7 +433,7 @@ namespace CalriTia.ViewModels.Dictionary
             {
                 foreach (TaraSubCategoryModel subItem in category.TaraSubCategories)
                 {
-                    if (subItem.ParentId == parentId && subItem?.Taras?.Any((TaraModel x) => x.Title == name) == true)
+                    if (subItem.ParentId == parentId && subItem?.Taras?.Any(x => x.Title == name) == true)
                     {
                         return true;
                     }
@@ -457,7 +457,7 @@ namespace CalriTia.ViewModels.Dictionary
             foreach (TaraInclude taraInclude in CurrentTara.TaraSource.TaraIncludes)
             {
                 InnerListModel innerListModel = new InnerListModel(taraInclude);
-                IdNameModel idNameModel = taraSelect.FirstOrDefault((IdNameModel x) => x.Id == taraInclude.TaraIncludedId);
+                IdNameModel idNameModel = taraSelect.FirstOrDefault(x => x.Id == taraInclude.TaraIncludedId);
                 innerListModel.UpdateTaraForSelect(taraSelect, idNameModel);
                 innerListModel.PropertyChanged += InnerRow_PropertyChanged;
                 InnerList.Add(innerListModel);
@@ -560,13 +560,12 @@ namespace CalriTia.ViewModels.Dictionary
 
         private List<IdNameModel> GetListForSelect()
         {
-            List<int> selectedIds = selectedIncludedTara.Select((KeyValuePair<Guid, int> x) => x.Value).ToList();
-            List<IdNameModel> list = taraSelect;
-            if (list == null)
+            List<int> selectedIds = selectedIncludedTara.Select(x => x.Value).ToList();
+            if (taraSelect == null)
             {
                 return null;
             }
-            return list.Where((IdNameModel x) => !selectedIds.Contains(x.Id)).ToList();
+            return taraSelect.Where(x => !selectedIds.Contains(x.Id)).ToList();
         }
 
         /// <summary>
@@ -579,9 +578,9 @@ namespace CalriTia.ViewModels.Dictionary
             {
                 foreach (TaraSubCategoryModel subItem in category.TaraSubCategories)
                 {
-                    if (subItem?.Taras?.Any((TaraModel x) => x.Level == level) == true)
+                    if (subItem?.Taras?.Any(x => x.Level == level) == true)
                     {
-                        return (from x in subItem.Taras.Where((TaraModel x) => x.Level == level && !x.IsAdd)
+                        return (from x in subItem.Taras.Where(x => x.Level == level && !x.IsAdd)
                                 select new IdNameModel
                                 {
                                     Id = x.Id,
@@ -590,13 +589,13 @@ namespace CalriTia.ViewModels.Dictionary
                     }
                 }
             }
-            return (new IdNameModel[0]).ToList();
+            return new List<IdNameModel>();
         }
 
         private async Task AddNewTaraAsync(TaraModel tara, string name)
         {
             _app.MainView.SetLoading(true);
-            ResponseData<Tara> responseData = await _app.Net.TaraAdd(new global::CalriTia.Domain.Taras.Tara()
+            ResponseData<Tara> responseData = await _app.Net.TaraAdd(new Tara()
             {
                 Name = name,
                 TaraTypeId = tara.ParentId,
@@ -661,7 +660,7 @@ namespace CalriTia.ViewModels.Dictionary
                     {
                         changed = true;
                     }
-                    else if (innerList.Any((InnerListModel x) => x.Id == 0))
+                    else if (innerList.Any(x => x.Id == 0))
                     {
                         changed = true;
                     }
@@ -669,7 +668,7 @@ namespace CalriTia.ViewModels.Dictionary
                     {
                         foreach (TaraInclude item in CurrentTara.TaraSource.TaraIncludes)
                         {
-                            InnerListModel innerListModel = innerList.FirstOrDefault((InnerListModel x) => x.Id == item.Id);
+                            InnerListModel innerListModel = innerList.FirstOrDefault(x => x.Id == item.Id);
                             if (innerListModel != null)
                             {
                                 if (Utils.ToInt(innerListModel.Count) == item.Count && innerListModel.SelectedTara?.Id == item.TaraIncludedId)
