@@ -8,9 +8,9 @@ using CalriTia.Presentation.Views.Dictionary;
 namespace CalriTia.ViewModels.Dictionary {
     public class DictionaryFieldsViewModel : ViewModelBase {
         private readonly App _app = App.Instance;
-        private readonly Regex _regex = new("[^0-9]+");
-        private CollectionView _plantType = null!;
-        private CollectionView _plantSort = null!;
+        private readonly Regex _nonDigitRegex = new("[^0-9]+");
+        private CollectionView _plantTypes = null!;
+        private CollectionView _plantSorts = null!;
         private PlantType? _selectedType;
         private PlantSort? _selectedSort;
 
@@ -55,22 +55,22 @@ namespace CalriTia.ViewModels.Dictionary {
         }
 
         public CollectionView? PlantTypes {
-            get => _plantType;
+            get => _plantTypes;
             set {
-                if (_plantType == value)
+                if (_plantTypes == value)
                     return;
-                _plantType = value!;
+                _plantTypes = value!;
                 // A new type list invalidates any sort list built from the previous types.
                 PlantSorts = null;
                 OnPropertyChanged(nameof(PlantTypes));
             }
         }
         public CollectionView? PlantSorts {
-            get => _plantSort;
+            get => _plantSorts;
             set {
-                if (_plantSort == value)
+                if (_plantSorts == value)
                     return;
-                _plantSort = value!;
+                _plantSorts = value!;
                 OnPropertyChanged(nameof(PlantSorts));
             }
         }
@@ -280,11 +280,11 @@ namespace CalriTia.ViewModels.Dictionary {
         /// <summary>
         /// Выбор строки, обновление CurrentRow, SelectedSort, SelectedType
         /// </summary>
-        internal void SelectRow(FieldRow? row, int id) {
+        internal void SelectRow(FieldRow? row, int partId) {
             // Row and part id are set before the resets below, because each reset runs
             // CheckChanges against CurrentRow.
             CurrentRow = row!;
-            CurrentPartId = id;
+            CurrentPartId = partId;
             CountPlantsInRow = null;
             SelectedSort = null;
             SelectedType = null;
@@ -358,7 +358,7 @@ namespace CalriTia.ViewModels.Dictionary {
         /// </summary>
         internal bool RuleCountPlantsInRow(string? text) {
             if (text is null) return false;
-            return _regex.IsMatch(text);
+            return _nonDigitRegex.IsMatch(text);
         }
 
     }
