@@ -59,10 +59,10 @@ public partial class InnerListModel : ObservableObject
         Guid = Guid.NewGuid();
     }
 
-    public InnerListModel(TaraInclude t) : this()
+    public InnerListModel(TaraInclude include) : this()
     {
-        taraInclude = t;
-        Count = t.Count.ToString();
+        taraInclude = include;
+        Count = include.Count.ToString();
     }
 
     internal void UpdateTaraForSelect(List<IdNameModel> data, IdNameModel selectedItem)

@@ -10,10 +10,10 @@ public class TaraCategoryModel : TaraBaseModel
     /// <summary>
     /// A null category gives a node with no title and no subcategories.
     /// </summary>
-    public TaraCategoryModel(TaraCategory item, TreePathId index)
+    public TaraCategoryModel(TaraCategory item, TreePathId treePathId)
     {
         Title = item?.Name;
-        TreePathId = index;
+        TreePathId = treePathId;
 
         if (item?.TaraTypes?.Count > 0)
         {

@@ -12,11 +12,11 @@ public partial class TaraModel : TaraBaseModel
     /// <summary>
     /// A null tara is allowed and gives Id 0; the subcategory's add row is built this way.
     /// </summary>
-    public TaraModel(Tara tara, TreePathId index, int parentId)
+    public TaraModel(Tara tara, TreePathId treePathId, int parentId)
     {
         this.tara = tara;
         Title = tara?.Name;
-        TreePathId = index;
+        TreePathId = treePathId;
         Icon = PackIconKind.CheckboxMarkedCircleOutline;
         // The 16 left indent sets leaf rows in from their subcategory.
         Margin = new Thickness(16, 0, 0, 0);

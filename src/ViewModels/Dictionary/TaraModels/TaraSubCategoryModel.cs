@@ -10,11 +10,11 @@ public partial class TaraSubCategoryModel : TaraBaseModel
     private TaraSubCategory taraType;
     public ObservableCollection<TaraModel> Taras { get; set; } = new ObservableCollection<TaraModel>();
 
-    public TaraSubCategoryModel(TaraSubCategory item, TreePathId index, int parentId)
+    public TaraSubCategoryModel(TaraSubCategory item, TreePathId treePathId, int parentId)
     {
         taraType = item;
         Title = item?.Name;
-        TreePathId = index;
+        TreePathId = treePathId;
         Icon = PackIconKind.CurrencyUsd;
         ParentId = parentId;
 
@@ -37,11 +37,11 @@ public partial class TaraSubCategoryModel : TaraBaseModel
     /// </summary>
     public int TaraIndex => Taras.Count(x => !x.IsAdd);
 
-    internal void AddTara(Tara data, bool isSelect = false)
+    internal void AddTara(Tara tara, bool isSelect = false)
     {
         // The insert at TaraIndex keeps the add row at the end, e.g. with 3 taras the new one goes
         // in at index 3 and gets TreeId suffix "-3".
-        Taras.Insert(TaraIndex, new TaraModel(data, new TreePathId { TreeId = $"{TreePathId.TreeId}-{TaraIndex}", TreePath = TreePathId.TreePath + " / " + data.Name }, ParentId)
+        Taras.Insert(TaraIndex, new TaraModel(tara, new TreePathId { TreeId = $"{TreePathId.TreeId}-{TaraIndex}", TreePath = TreePathId.TreePath + " / " + tara.Name }, ParentId)
         {
             IsSelected = isSelect
         });
