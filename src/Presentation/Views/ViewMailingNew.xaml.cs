@@ -189,7 +189,7 @@ namespace CalriTia.Presentation.Views
                 app.MainView.ShowShackBar(title, null, null);
                 app.MainView.GoViewMailingSearch(true);
             }
-            else if (app.ShowDialogNetworkError((Result)result))
+            else if (app.ShowDialogNetworkError(result))
             {
                 SaveData(result.MailingId, result.AttachmentId);
             }

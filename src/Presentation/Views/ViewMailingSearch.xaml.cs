@@ -76,7 +76,7 @@ namespace CalriTia.Presentation.Views
             var item = Grid.SelectedItem as ViewRow;
             if (item != null)
             {
-                app.MainView.GoViewMailingView((long)item.Id, item.Name);
+                app.MainView.GoViewMailingView(item.Id, item.Name);
             }
         }
 
@@ -131,8 +131,8 @@ namespace CalriTia.Presentation.Views
                         DateStart = mail.DateStart,
                         DateStartString = mail.DateStart.ToString(Utils.DateTimeFormat),
                         Status = mail.State,
-                        PhoneCount = (int)mail.ReceiversCount,
-                        Sended = (int)mail.DeliveredCount,
+                        PhoneCount = mail.ReceiversCount,
+                        Sended = mail.DeliveredCount,
                         Description = mail.Content,
                     };
                     rows.Add(row);

@@ -511,8 +511,7 @@ namespace CalriTia.Presentation.Views
 
             if (result.Success)
             {
-                var workerId = Utils.GetInt(result.Json["data"], "worker_id");
-                return workerId;
+                return Utils.GetInt(result.Json["data"], "worker_id");
             }
             else
             {
@@ -835,10 +834,9 @@ namespace CalriTia.Presentation.Views
             
             app.MainView.SetLoading(true);
             var result = await app.Net.Request(req);
-            var success = result.Success;
             app.MainView.SetLoading(false);
             
-            if (success)
+            if (result.Success)
             {
                 var list = new List<ViewPersonTemplates.DataRow>();
                 var arr = Utils.GetArray(result.Json, "data");

@@ -420,8 +420,7 @@ namespace CalriTia.Presentation.Views
                 string json = JsonConvert.SerializeObject(editedWorkerDict);
 
                 var rq2 = NetworkRequest.BuildPost(app.Conf.NetworkUrl + "/hr/editworker", json);
-                var result2 = await app.Net.Request(rq2);
-                return result2;
+                return await app.Net.Request(rq2);
             }
 
             return result;
@@ -445,8 +444,7 @@ namespace CalriTia.Presentation.Views
                 string json = JsonConvert.SerializeObject(editedWorkerDict);
 
                 var rq2 = NetworkRequest.BuildPost(app.Conf.NetworkUrl + "/hr/editworker", json);
-                var result2 = await app.Net.Request(rq2);
-                return result2;
+                return await app.Net.Request(rq2);
             }
 
             return result;
@@ -548,8 +546,7 @@ namespace CalriTia.Presentation.Views
             string json = JsonConvert.SerializeObject(editedWorkerDict);
 
             var rq2 = NetworkRequest.BuildPost(app.Conf.NetworkUrl + "/hr/editworker", json);
-            var result2 = await app.Net.Request(rq2);
-            return result2;
+            return await app.Net.Request(rq2);
         }
 
         private async void ButtonBlack_Click(object sender, RoutedEventArgs e)

@@ -432,7 +432,7 @@ namespace CalriTia.Presentation.Views
                     NetworkResult current = res;
                     // The response is captured in a local variable so the background lambda reads
                     // this attempt's result.
-                    JArray shtrafList = await Task.Factory.StartNew(() => (JArray)Utils.GetArray(current.Json, "data"));
+                    JArray shtrafList = await Task.Factory.StartNew(() => Utils.GetArray(current.Json, "data"));
                     app.MainView.SetLoading(false);
                     if ((shtrafList?.Count ?? 0) <= 0) break;
                     ShowShtrafProd(row, shtrafList);

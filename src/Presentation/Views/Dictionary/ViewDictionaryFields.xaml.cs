@@ -84,8 +84,7 @@ namespace CalriTia.Presentation.Views.Dictionary
                     // "add" placeholder would be rendered as an ordinary field instead of opening
                     // the name prompt.
                     case ItemField itemField when itemField.IsAdd:
-                        string? newCategoryName;
-                        newCategoryName = _viewModel.ShowDialogInput(Properties.Resources.view_fields_add_field_prompt, 40);
+                        string? newCategoryName = _viewModel.ShowDialogInput(Properties.Resources.view_fields_add_field_prompt, 40);
                         if (!string.IsNullOrEmpty(newCategoryName))
                         {
                             // Field names are checked against the tree's top level, so they must
@@ -101,8 +100,7 @@ namespace CalriTia.Presentation.Views.Dictionary
                                 ResetSelected();
                                 return;
                             }
-                            Field? newCategory;
-                            newCategory = await _viewModel.AddFieldAsync(newCategoryName);
+                            Field? newCategory = await _viewModel.AddFieldAsync(newCategoryName);
                             // The tree is rebuilt and the new field selected by id. If
                             // AddFieldAsync yields null, nothing is selected.
                             await RefreshTree(newCategory);
@@ -122,8 +120,7 @@ namespace CalriTia.Presentation.Views.Dictionary
                     #region FieldPartItem
 
                     case ItemPart itemPart when itemPart.IsAdd:
-                        string? newPartName;
-                        newPartName = _viewModel.ShowDialogInput(Properties.Resources.view_fields_add_field_part_prompt, 40);
+                        string? newPartName = _viewModel.ShowDialogInput(Properties.Resources.view_fields_add_field_part_prompt, 40);
                         if (!string.IsNullOrEmpty(newPartName))
                         {
                             if (NameExist(((TreeViewItem)Tree.SelectedItem).Parent, newPartName))
@@ -132,8 +129,7 @@ namespace CalriTia.Presentation.Views.Dictionary
                                 ResetSelected();
                                 return;
                             }
-                            FieldPart? fieldPart;
-                            fieldPart = await _viewModel.AddPartAsync(itemPart.Field, newPartName);
+                            FieldPart? fieldPart = await _viewModel.AddPartAsync(itemPart.Field, newPartName);
                             // Passing the part as the second argument makes RenderParts select the
                             // new part after the rebuild.
                             await RefreshTree(null, fieldPart);
@@ -152,8 +148,7 @@ namespace CalriTia.Presentation.Views.Dictionary
                     #region FieldRowItem
 
                     case ItemRow itemRow when itemRow.IsAdd:
-                        string? newRowName;
-                        newRowName = _viewModel.ShowDialogInput(Properties.Resources.view_fields_add_field_row_prompt, 40);
+                        string? newRowName = _viewModel.ShowDialogInput(Properties.Resources.view_fields_add_field_row_prompt, 40);
                         if (!string.IsNullOrEmpty(newRowName))
                         {
                             if (NameExist(((TreeViewItem)Tree.SelectedItem).Parent, newRowName))
@@ -162,8 +157,7 @@ namespace CalriTia.Presentation.Views.Dictionary
                                 ResetSelected();
                                 return;
                             }
-                            FieldRow? fieldRow;
-                            fieldRow = await _viewModel.AddRowAsync(itemRow.Part, newRowName);
+                            FieldRow? fieldRow = await _viewModel.AddRowAsync(itemRow.Part, newRowName);
                             // The row goes in the third position, so RenderRows selects it.
                             await RefreshTree(null, null, fieldRow);
                         }
@@ -276,8 +270,7 @@ namespace CalriTia.Presentation.Views.Dictionary
         /// </summary>
         private async Task RefreshTree(Field? field = null, FieldPart? part = null, FieldRow? row = null)
         {
-            List<Field>? categories;
-            categories = await _viewModel.GetFieldsAsync();
+            List<Field>? categories = await _viewModel.GetFieldsAsync();
             if (categories != null)
             {
                 RenderTree(categories, field, part, row);
@@ -317,8 +310,7 @@ namespace CalriTia.Presentation.Views.Dictionary
             {
                 // An "add" placeholder is always appended last at each level, even when the list
                 // is empty, so there is always an entry to create the first item.
-                TreeViewItem addButton;
-                addButton = CreateAddItem();
+                TreeViewItem addButton = CreateAddItem();
                 addButton.Tag = new ItemField { IsAdd = true };
                 Tree.Items.Add(addButton);
             }
@@ -348,8 +340,7 @@ namespace CalriTia.Presentation.Views.Dictionary
                 }
 
                 {
-                    TreeViewItem addButton;
-                    addButton = CreateAddItem();
+                    TreeViewItem addButton = CreateAddItem();
                     addButton.Tag = new ItemPart { Field = fieldItem.Field, IsAdd = true };
                     treeViewItem.Items.Add(addButton);
                 }
@@ -377,8 +368,7 @@ namespace CalriTia.Presentation.Views.Dictionary
                 }
 
                 {
-                    TreeViewItem addButton;
-                    addButton = CreateAddItem();
+                    TreeViewItem addButton = CreateAddItem();
                     // The row placeholder carries its part, which AddRowAsync needs as the parent.
                     addButton.Tag = new ItemRow { Part = fieldPartItem.Part, IsAdd = true };
                     treeViewItem.Items.Add(addButton);
