@@ -30,7 +30,7 @@ namespace CalriTia.Presentation.Views
         /// Mirrors ComboAct: 0 applies no filter, 1 keeps only actual workers, 2 keeps only workers
         /// without a card. GetSelectedWorkers applies it on top of the ticks.
         /// </summary>
-        private int CurrentFilerActual;
+        private int CurrentFilterActual;
         /// <summary>
         /// Set while RefreshSettlements rewrites row titles. The settlement checkbox handlers
         /// return early while it is set, so a refresh never re-runs a bulk check.
@@ -104,12 +104,12 @@ namespace CalriTia.Presentation.Views
         private async void LoadData()
         {
             NetworkRequest request = NetworkRequest.BuildGet(app.Conf.NetworkUrl + "/hr/getsettlements", -1);
-            JObject jsonSettlemens = null;
+            JObject jsonSettlements = null;
             app.MainView.SetLoading(true);
             NetworkResult result = await app.Net.Request(request);
             if (result.Success)
             {
-                jsonSettlemens = result.Json;
+                jsonSettlements = result.Json;
                 request = NetworkRequest.BuildGet(app.Conf.NetworkUrl + "/hr/getworkers", -1);
                 result = await app.Net.Request(request);
             }
@@ -117,7 +117,7 @@ namespace CalriTia.Presentation.Views
             if (result.Success)
             {
                 app.MainView.SetLoading(true);
-                await ViewData(jsonSettlemens, result.Json);
+                await ViewData(jsonSettlements, result.Json);
                 app.MainView.SetLoading(false);
                 // Preselected workers were ticked inside ViewData, but titles and the header total
                 // are only recomputed here, for all settlements.
@@ -242,13 +242,13 @@ namespace CalriTia.Presentation.Views
         /// Builds both collections on a worker thread. The grid is bound only after the await, back
         /// on the UI thread, so nothing bound is touched off-thread.
         /// </summary>
-        private async Task<bool> ViewData(JObject jsonSettlemens, JObject jsonWorkers)
+        private async Task<bool> ViewData(JObject jsonSettlements, JObject jsonWorkers)
         {
             await Task.Factory.StartNew(() =>
             {
                 SettlementItems = new ObservableCollection<ViewSettlement>();
                 WorkerItems = new List<ViewWorker>();
-                JArray settlements = Utils.GetArray(jsonSettlemens, "data");
+                JArray settlements = Utils.GetArray(jsonSettlements, "data");
                 JArray workers;
                 for (int i = 0; i < settlements.Count; i++)
                 {
@@ -341,16 +341,16 @@ namespace CalriTia.Presentation.Views
 
         /// <summary>
         /// Empty before the workers have loaded. Otherwise returns ticked workers narrowed by
-        /// CurrentFilerActual.
+        /// CurrentFilterActual.
         /// </summary>
         private List<Worker> GetSelectedWorkers()
         {
             if (WorkerItems == null)
                 return new List<Worker>();
             IEnumerable<Worker> workers = WorkerItems.Where(o => o.Checked).Select(o => o.ItemWorker);
-            if (CurrentFilerActual == 1)
+            if (CurrentFilterActual == 1)
                 workers = workers.Where(w => w.IsActual);
-            else if (CurrentFilerActual == 2)
+            else if (CurrentFilterActual == 2)
                 workers = workers.Where(w => string.IsNullOrEmpty(w.Card));
             return workers.ToList();
         }
@@ -402,13 +402,13 @@ namespace CalriTia.Presentation.Views
         /// Switches to the worker tab and disables saving until Back is pressed. The worker list is
         /// built off-thread and bound afterwards.
         /// </summary>
-        private async void OpenSettlement(ViewSettlement s)
+        private async void OpenSettlement(ViewSettlement settlement)
         {
             app.MainView.SetLoading(true);
             ButtonSave.IsEnabled = false;
             TabSettlements.Visibility = Visibility.Collapsed;
             TabWorkers.Visibility = Visibility.Visible;
-            CurrentSettlementIndex = s.Index;
+            CurrentSettlementIndex = settlement.Index;
             TextCurrentSettlement.Text = Properties.Resources.mailing_new_shown_count_title + ": " + SettlementItems[CurrentSettlementIndex].Settlement;
             await Task.Factory.StartNew(() =>
             {
@@ -474,40 +474,40 @@ namespace CalriTia.Presentation.Views
         /// The "All" checkbox ticks or unticks every worker of the settlement. The Act and NoAct
         /// variants below limit this to actual or non-actual workers.
         /// </summary>
-        private void OnItemCheckSettl(ViewSettlement settlement, bool IsChecked)
+        private void OnItemCheckSettl(ViewSettlement settlement, bool isChecked)
         {
             if (isRefreshing)
                 return;
             for (int i = 0; i < WorkerItems.Count; i++)
             {
                 if (settlement.Equals(WorkerItems[i].Settlement))
-                    WorkerItems[i].Checked = IsChecked;
+                    WorkerItems[i].Checked = isChecked;
             }
             RefreshSettlements(new List<ViewSettlement> { settlement });
             RefreshCheckTotals();
         }
 
-        private void OnItemCheckSettlAct(ViewSettlement settlement, bool IsChecked)
+        private void OnItemCheckSettlAct(ViewSettlement settlement, bool isChecked)
         {
             if (isRefreshing)
                 return;
             for (int i = 0; i < WorkerItems.Count; i++)
             {
                 if (settlement.Equals(WorkerItems[i].Settlement) && WorkerItems[i].ItemWorker.IsActual)
-                    WorkerItems[i].Checked = IsChecked;
+                    WorkerItems[i].Checked = isChecked;
             }
             RefreshSettlements(new List<ViewSettlement> { settlement });
             RefreshCheckTotals();
         }
 
-        private void OnItemCheckSettlNoAct(ViewSettlement settlement, bool IsChecked)
+        private void OnItemCheckSettlNoAct(ViewSettlement settlement, bool isChecked)
         {
             if (isRefreshing)
                 return;
             for (int i = 0; i < WorkerItems.Count; i++)
             {
                 if (settlement.Equals(WorkerItems[i].Settlement) && !WorkerItems[i].ItemWorker.IsActual)
-                    WorkerItems[i].Checked = IsChecked;
+                    WorkerItems[i].Checked = isChecked;
             }
             RefreshSettlements(new List<ViewSettlement> { settlement });
             RefreshCheckTotals();
@@ -517,7 +517,7 @@ namespace CalriTia.Presentation.Views
         /// Ignored while a settlement tab is open. Otherwise ticks the actual workers of every
         /// settlement sharing a route with this one, and refreshes all those settlements.
         /// </summary>
-        private void OnItemCheckRoute(ViewSettlement settlement, bool IsChecked)
+        private void OnItemCheckRoute(ViewSettlement settlement, bool isChecked)
         {
             if (CurrentSettlement != null)
                 return;
@@ -526,7 +526,7 @@ namespace CalriTia.Presentation.Views
             {
                 // A worker without a settlement has a null Settlement here and is skipped.
                 if (WorkerItems[i].Settlement?.ContainsRoutes(settlement.RouteList) == true && WorkerItems[i].ItemWorker.IsActual)
-                    WorkerItems[i].Checked = IsChecked;
+                    WorkerItems[i].Checked = isChecked;
             }
             RefreshSettlements(settlements);
             RefreshCheckTotals();
@@ -586,7 +586,7 @@ namespace CalriTia.Presentation.Views
         /// </summary>
         private void ComboAct_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            CurrentFilerActual = ComboAct.SelectedIndex;
+            CurrentFilterActual = ComboAct.SelectedIndex;
             RefreshCheckTotals();
             int index = ComboAct.SelectedIndex;
             if (index == 0)
