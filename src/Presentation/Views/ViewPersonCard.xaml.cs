@@ -183,22 +183,22 @@ namespace CalriTia.Presentation.Views
 
         private async void LoadData()
         {
-            NetworkRequest req1 = NetworkRequest.BuildGet(app.Conf.NetworkUrl + $"/hr/getworker?worker_id={Id.Value}");
-            NetworkRequest req2 = NetworkRequest.BuildGet(app.Conf.NetworkUrl + "/file/getfiles");
-            req2.AddParameter("type", "person");
-            req2.AddParameter("filter", $"worker_{Id.Value}_");
+            NetworkRequest workerRequest = NetworkRequest.BuildGet(app.Conf.NetworkUrl + $"/hr/getworker?worker_id={Id.Value}");
+            NetworkRequest filesRequest = NetworkRequest.BuildGet(app.Conf.NetworkUrl + "/file/getfiles");
+            filesRequest.AddParameter("type", "person");
+            filesRequest.AddParameter("filter", $"worker_{Id.Value}_");
             
             app.MainView.SetLoading(true);
-            var res1 = await app.Net.Request(req1);
-            NetworkResult res2 = null;
-            resData = res1.Success ? res1.Json : null;
+            var workerResult = await app.Net.Request(workerRequest);
+            NetworkResult filesResult = null;
+            resData = workerResult.Success ? workerResult.Json : null;
 
-            if (res1.Success)
+            if (workerResult.Success)
             {
                 if (Id.HasValue)
                 {
-                    res2 = await app.Net.Request(req2);
-                    resFileList = res2.Success ? res2.Json : null;                   
+                    filesResult = await app.Net.Request(filesRequest);
+                    resFileList = filesResult.Success ? filesResult.Json : null;                   
                 }
                 else
                 {
@@ -210,14 +210,14 @@ namespace CalriTia.Presentation.Views
             
             // For an existing card both requests must succeed. On failure the failing result is
             // passed to the error dialog, and a retry reloads both.
-            if (res1.Success && (!Id.HasValue || res2.Success))
+            if (workerResult.Success && (!Id.HasValue || filesResult.Success))
             {
                 ViewData();
                 invalidatedEnabled = true;
             }
             else
             {
-                if (app.ShowDialogNetworkError(res1.Success ? res2 : res1))
+                if (app.ShowDialogNetworkError(workerResult.Success ? filesResult : workerResult))
                 {
                     LoadData();
                 }                
@@ -557,20 +557,20 @@ namespace CalriTia.Presentation.Views
             app.MainView.SetLoading(true);
             var res = await app.Net.Request(req);
             
-            NetworkResult res2 = null;
+            NetworkResult imagesResult = null;
             if (res.Success)
             {
                 var workerIdSave = Utils.GetInt(res.Json["data"], "worker_id");
                 // Photos are saved under the id the server returns, not the local Id, so a newly
                 // added worker gets files named after its new id.
-                res2 = await SaveDataImages(workerIdSave);
+                imagesResult = await SaveDataImages(workerIdSave);
             }
             app.MainView.SetLoading(false);
 
-            // res2 stays null when no photo was changed, which counts as success; if the worker
+            // imagesResult stays null when no photo was changed, which counts as success; if the worker
             // was saved but a photo upload failed, the retry below resends the whole worker record
             // as well.
-            if (res.Success && (res2 == null || res2.Success))
+            if (res.Success && (imagesResult == null || imagesResult.Success))
             {
                 // These are remembered only after the worker and all photos are saved.
                 app.Conf.LastWorkerState = dict["addr_state"].ToString();
@@ -579,16 +579,16 @@ namespace CalriTia.Presentation.Views
 
                 var id = Utils.GetInt(res.Json["data"], "worker_id");
 
-                var msg1 = string.Format(Properties.Resources.person_card_saved, dict["lastname"], dict["name"], dict["parentname"]);
+                var message = string.Format(Properties.Resources.person_card_saved, dict["lastname"], dict["name"], dict["parentname"]);
                 
                 if (!Id.HasValue)
                 {
-                    var msg2 = Properties.Resources.person_card_button_view;
-                    app.MainView.ShowShackBar(msg1, msg2, () => app.MainView.GoViewPersonCard(ParentView, id));
+                    var actionTitle = Properties.Resources.person_card_button_view;
+                    app.MainView.ShowShackBar(message, actionTitle, () => app.MainView.GoViewPersonCard(ParentView, id));
                 }
                 else
                 {
-                    app.MainView.ShowShackBar(msg1);
+                    app.MainView.ShowShackBar(message);
                 }
                 
                 // An edited card is reopened to show the saved data; after adding, a blank new
@@ -604,7 +604,7 @@ namespace CalriTia.Presentation.Views
             }
             else
             {
-                if (app.ShowDialogNetworkError(res.Success ? res2 : res))
+                if (app.ShowDialogNetworkError(res.Success ? imagesResult : res))
                 {
                     SaveData(dict);
                 }
@@ -624,11 +624,11 @@ namespace CalriTia.Presentation.Views
                 {
                     var fileName = $"worker_{workerId}_{pair.Key}";
 
-                    var req1 = NetworkRequest.BuildPost(app.Conf.NetworkUrl + "/file/delete");
-                    req1.AddParameter("type", "person");
-                    req1.AddParameter("name", fileName);
+                    var deleteRequest = NetworkRequest.BuildPost(app.Conf.NetworkUrl + "/file/delete");
+                    deleteRequest.AddParameter("type", "person");
+                    deleteRequest.AddParameter("name", fileName);
                     
-                    result = await app.Net.Request(req1);
+                    result = await app.Net.Request(deleteRequest);
 
                     // A delete that fails with Error0 is not treated as an error here, so a
                     // missing server file does not stop the new file from being uploaded; any
@@ -643,10 +643,10 @@ namespace CalriTia.Presentation.Views
                     // worker_42_passport1.jpg.
                     if (!pair.Value.IsNull)
                     {
-                        var fn = fileName + Path.GetExtension(pair.Value.FilePath).ToLower();
-                        var req2 = NetworkRequest.BuildPostFile(app.Conf.NetworkUrl + "/file/save", pair.Value.FilePath, fn);
-                        req2.AddParameter("type", "person");
-                        result = await app.Net.Request(req2);
+                        var uploadName = fileName + Path.GetExtension(pair.Value.FilePath).ToLower();
+                        var saveRequest = NetworkRequest.BuildPostFile(app.Conf.NetworkUrl + "/file/save", pair.Value.FilePath, uploadName);
+                        saveRequest.AddParameter("type", "person");
+                        result = await app.Net.Request(saveRequest);
                         if (!result.Success)
                         {
                             break;
@@ -853,9 +853,9 @@ namespace CalriTia.Presentation.Views
                     var listSorted = list.OrderBy(o => o.Name).ToList();
                     var names = new List<string>(listSorted.Count);
 
-                    foreach (var name in listSorted)
+                    foreach (var templateRow in listSorted)
                     {
-                        names.Add(name.Name);
+                        names.Add(templateRow.Name);
                     }
 
                     var template = app.ShowDialogTemplateSelect(names);
@@ -864,10 +864,10 @@ namespace CalriTia.Presentation.Views
                     {
                         // The chosen template is found again by its display name, so templates
                         // that share a name resolve to the first after sorting.
-                        var tmpl = listSorted.FirstOrDefault(o => o.Name == template.TemplateName);
-                        if (tmpl != null)
+                        var selectedRow = listSorted.FirstOrDefault(o => o.Name == template.TemplateName);
+                        if (selectedRow != null)
                         {
-                            BeginPrint(tmpl, template.TemplateDt, template.Delayed);
+                            BeginPrint(selectedRow, template.TemplateDt, template.Delayed);
                         }
                     }
                 }
@@ -929,14 +929,14 @@ namespace CalriTia.Presentation.Views
                             { "passportDate", worker.PassportDt != null ? worker.PassportDt.Value.ToString(Utils.DateFormat) : "" }
                         };
                         
-                        var p = await app.MainView.Print(printerName, template.Name, template.TemplateType, tmpFileName, values, delayed);
+                        var printResult = await app.MainView.Print(printerName, template.Name, template.TemplateType, tmpFileName, values, delayed);
                         
-                        if (p.Success)
+                        if (printResult.Success)
                         {
                             // Each printed date is registered separately; SaveContract is not
                             // awaited, so registrations for several dates may run at the same
                             // time.
-                            SaveContract(p);
+                            SaveContract(printResult);
                         }
                     }
                 }
@@ -955,9 +955,9 @@ namespace CalriTia.Presentation.Views
         {
             // The server name combines the worker id, the start date and the template type, so
             // printing the same date and type again replaces the earlier file.
-            var fn = $"worker_doc_{Id.Value}_{printRes.Values["dt1"]}_{printRes.Type}";
-            if (printRes.Delayed) fn += "_delayed";
-            var fNext = fn + "." + Utils.GetFileExt(printRes.OutFilePath);
+            var fileName = $"worker_doc_{Id.Value}_{printRes.Values["dt1"]}_{printRes.Type}";
+            if (printRes.Delayed) fileName += "_delayed";
+            var uploadName = fileName + "." + Utils.GetFileExt(printRes.OutFilePath);
 
             NetworkRequest req;
             NetworkResult result = null;
@@ -968,16 +968,16 @@ namespace CalriTia.Presentation.Views
             // with a null filename.
             if (printRes.OutFilePath.Length > 0)
             {
-                var req1 = NetworkRequest.BuildPost(app.Conf.NetworkUrl + "/file/delete");
-                req1.AddParameter("type", "contractPerson");
-                req1.AddParameter("name", fn);
-                result = await app.Net.Request(req1);
+                var deleteRequest = NetworkRequest.BuildPost(app.Conf.NetworkUrl + "/file/delete");
+                deleteRequest.AddParameter("type", "contractPerson");
+                deleteRequest.AddParameter("name", fileName);
+                result = await app.Net.Request(deleteRequest);
 
                 // The old file is deleted first; Error0 on the delete is accepted so that a first
                 // upload still goes ahead.
                 if (result == null || result.Success || result.Status == NetworkStatus.Error0)
                 {
-                    req = NetworkRequest.BuildPostFile(app.Conf.NetworkUrl + "/file/save", printRes.OutFilePath, fNext);
+                    req = NetworkRequest.BuildPostFile(app.Conf.NetworkUrl + "/file/save", printRes.OutFilePath, uploadName);
                     req.AddParameter("type", "contractPerson");
                     result = await app.Net.Request(req);
                 }
@@ -986,8 +986,8 @@ namespace CalriTia.Presentation.Views
             if (result == null || result.Success)
             {
                 // The registry body is written by hand, and filename holds the name without
-                // extension, not fNext.
-                var json = $"{{ \"worker_id\": {Id.Value}, \"dt\": \"{printRes.Values["dt1"]}\", \"filename\": {(printRes.OutFilePath.Length > 0 ? "\"" + fn + "\"" : "null")} }}";
+                // extension, not uploadName.
+                var json = $"{{ \"worker_id\": {Id.Value}, \"dt\": \"{printRes.Values["dt1"]}\", \"filename\": {(printRes.OutFilePath.Length > 0 ? "\"" + fileName + "\"" : "null")} }}";
                 req = NetworkRequest.BuildPost(app.Conf.NetworkUrl + "/hr/registryadd/", json);
                 result = await app.Net.Request(req);
             }
