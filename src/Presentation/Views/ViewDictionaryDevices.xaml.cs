@@ -33,12 +33,12 @@ namespace CalriTia.Presentation.Views
         {
             get
             {
-                if (Tree.SelectedItem is not TreeViewItem i)
+                if (Tree.SelectedItem is not TreeViewItem item)
                 {
                     return null;
                 }
 
-                return i.Tag as ItemDevice;
+                return item.Tag as ItemDevice;
             }
         }
 
@@ -46,12 +46,12 @@ namespace CalriTia.Presentation.Views
         {
             get
             {
-                if (Tree.SelectedItem is not TreeViewItem i)
+                if (Tree.SelectedItem is not TreeViewItem item)
                 {
                     return null;
                 }
 
-                return i.Tag as ItemCategory;
+                return item.Tag as ItemCategory;
             }
         }
 
@@ -521,8 +521,8 @@ namespace CalriTia.Presentation.Views
         {
             if (SelectedDevice != null)
             {
-                var dialog = _app.ShowDialogConfirm(Properties.Resources.view_devices_remove_terminal_prompt);
-                if (dialog)
+                var confirmed = _app.ShowDialogConfirm(Properties.Resources.view_devices_remove_terminal_prompt);
+                if (confirmed)
                 {
                     DeleteDevice(SelectedDevice);
                 }
@@ -536,8 +536,8 @@ namespace CalriTia.Presentation.Views
                 // but no direct devices still passes this check.
                 if (SelectedCategory.Category.Devices.Count == 0)
                 {
-                    var dialog = _app.ShowDialogConfirm(Properties.Resources.view_devices_remove_terminal_prompt);
-                    if (dialog)
+                    var confirmed = _app.ShowDialogConfirm(Properties.Resources.view_devices_remove_terminal_prompt);
+                    if (confirmed)
                     {
                         DeleteCategory(SelectedCategory.Category);
                     }

@@ -439,7 +439,7 @@ public partial class ViewDictionaryPlants : UserControl, IDisposable, IView
                 Orientation = Orientation.Horizontal
             };
 
-            var packIconNoteEditOutline = new MaterialDesignThemes.Wpf.PackIcon
+            var packIconLeafOutline = new MaterialDesignThemes.Wpf.PackIcon
             {
                 Kind = MaterialDesignThemes.Wpf.PackIconKind.LeafOutline,
                 Margin = new Thickness(0, 0, 10, 0)
@@ -450,21 +450,21 @@ public partial class ViewDictionaryPlants : UserControl, IDisposable, IView
                 Text = sort.Name
             };
 
-            headerStackPanel.Children.Add(packIconNoteEditOutline);
+            headerStackPanel.Children.Add(packIconLeafOutline);
             headerStackPanel.Children.Add(textBlockHeader);
 
-            var treeViewItem2 = new TreeViewItem
+            var sortItem = new TreeViewItem
             {
                 Header = headerStackPanel,
                 Margin = new Thickness(16, 0, 0, 0),
                 Tag = new ItemSort { Sort = sort, Type = itemType.Type }
             };
 
-            treeViewItem.Items.Add(treeViewItem2);
+            treeViewItem.Items.Add(sortItem);
 
             if (plantSort is not null && sort.Id == plantSort.Id)
             {
-                SelectTreeItem(treeViewItem2);
+                SelectTreeItem(sortItem);
             }
         }
 

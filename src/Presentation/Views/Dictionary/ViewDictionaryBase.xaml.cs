@@ -35,8 +35,8 @@ namespace CalriTia.Presentation.Views.Dictionary
         }
         private TreeViewItem? GetParentItem(TreeViewItem item)
         {
-            if (item.Parent is TreeViewItem item2) {
-                return item2;
+            if (item.Parent is TreeViewItem parent) {
+                return parent;
             }
             return null;
         }
@@ -77,8 +77,8 @@ namespace CalriTia.Presentation.Views.Dictionary
             // On the first call the parent comes from the item itself; later calls climb from the
             // ancestor just expanded.
             var parent = parentViewItem?.Parent ?? treeViewItem.Parent;
-            if (parent is TreeViewItem treeViewItem2) {
-                SelectTreeItem(treeViewItem, treeViewItem2);
+            if (parent is TreeViewItem parentItem) {
+                SelectTreeItem(treeViewItem, parentItem);
             }
         }
         public TreeViewItem CreateAddItem()
@@ -103,8 +103,8 @@ namespace CalriTia.Presentation.Views.Dictionary
             }
             if (items != null) {
                 foreach (var child in items) {
-                    if (child is TreeViewItem item2) {
-                        if (GetHeaderText(item2.Header) == name) {
+                    if (child is TreeViewItem childItem) {
+                        if (GetHeaderText(childItem.Header) == name) {
                             return true;
                         }
                     }

@@ -351,19 +351,19 @@ namespace CalriTia.Presentation.Views.Dictionary
         {
             if (treeViewItem.Tag is ItemPart fieldPartItem)
             {
-                foreach (FieldRow supCategory in rows)
+                foreach (FieldRow fieldRow in rows)
                 {
-                    TreeViewItem supCategoryItem;
-                    supCategoryItem = new TreeViewItem
+                    TreeViewItem rowItem;
+                    rowItem = new TreeViewItem
                         {
-                            Header = CreateHeader(supCategory.Name, PackIconKind.FormTextbox),
+                            Header = CreateHeader(fieldRow.Name, PackIconKind.FormTextbox),
                             Margin = new Thickness(16, 0, 0, 0),
-                            Tag = new ItemRow { Part = fieldPartItem.Part, Row = supCategory }
+                            Tag = new ItemRow { Part = fieldPartItem.Part, Row = fieldRow }
                         };
-                    treeViewItem.Items.Add(supCategoryItem);
-                    if (row?.Id == supCategory.Id)
+                    treeViewItem.Items.Add(rowItem);
+                    if (row?.Id == fieldRow.Id)
                     {
-                        SelectTreeItem(supCategoryItem);
+                        SelectTreeItem(rowItem);
                     }
                 }
 
