@@ -167,7 +167,7 @@ public partial class ViewReportMonth : UserControl, IDisposable, Ui.IView
     private async Task<bool> ViewData(Newtonsoft.Json.Linq.JObject json)
     {
         DateTime selectedDate = SelectedDate;
-        var selDtCount = DateTime.DaysInMonth(selectedDate.Year, selectedDate.Month);
+        var daysInMonth = DateTime.DaysInMonth(selectedDate.Year, selectedDate.Month);
 
         // Removes the day columns left from the previous load. Only columns whose header reads as
         // a positive number are taken out, so the fixed columns stay and reloading never stacks a
@@ -183,7 +183,7 @@ public partial class ViewReportMonth : UserControl, IDisposable, Ui.IView
 
         // One column per day of the chosen month, headed "01", "02" and so on, each bound to the
         // matching Day slot; a 30-day month gives 30 columns, bound to Day[0] through Day[29].
-        for (var i = 1; i <= selDtCount; i++)
+        for (var i = 1; i <= daysInMonth; i++)
         {
             var columnDay = new GridViewColumn
             {
@@ -231,7 +231,7 @@ public partial class ViewReportMonth : UserControl, IDisposable, Ui.IView
 
                     // The array has one slot per day of the selected month. Days with no pick
                     // entry stay null.
-                    var days = new float?[selDtCount];
+                    var days = new float?[daysInMonth];
 
                     var pickList = Utils.GetArray(item, "pick_list");
                     if (pickList?.Count > 0)
@@ -274,19 +274,19 @@ public partial class ViewReportMonth : UserControl, IDisposable, Ui.IView
             }
 
             // SPP
-            var sppFooter = new float?[selDtCount];
+            var sppFooter = new float?[daysInMonth];
 
             foreach (ViewRow row in _viewRows)
             {
                 for (var i = 0; i < row.Day.Length; i++)
                 {
                     // Counts the rows that have a value for each day.
-                    var isRowExported = row.Day[i] != null ? 1 : 0;
+                    var hasValue = row.Day[i] != null ? 1 : 0;
 
                     if (sppFooter[i] != null)
-                        sppFooter[i] += isRowExported;
-                    else if (isRowExported > 0)
-                        sppFooter[i] = isRowExported;
+                        sppFooter[i] += hasValue;
+                    else if (hasValue > 0)
+                        sppFooter[i] = hasValue;
                 }
             }
 
@@ -766,24 +766,24 @@ public partial class ViewReportMonth : UserControl, IDisposable, Ui.IView
             if (itemRowY.WorkerId == 0)
                 return 1;
 
-            var xx = Utils.GetPropValue(itemRowX, SortBy);
-            var yy = Utils.GetPropValue(itemRowY, SortBy);
+            var valueX = Utils.GetPropValue(itemRowX, SortBy);
+            var valueY = Utils.GetPropValue(itemRowY, SortBy);
 
             // Null values sort after non-null ones in both directions.
-            if (xx == null && yy == null)
+            if (valueX == null && valueY == null)
                 return 0;
-            if (xx != null && yy == null)
+            if (valueX != null && valueY == null)
                 return -1;
-            if (xx == null && yy != null)
+            if (valueX == null && valueY != null)
                 return 1;
 
-            if (xx is string stringX && yy is string stringY)
+            if (valueX is string stringX && valueY is string stringY)
                 return Asc ? stringX.CompareTo(stringY) : stringY.CompareTo(stringX);
 
-            if (xx is int intX && yy is int intY)
+            if (valueX is int intX && valueY is int intY)
                 return Asc ? intX.CompareTo(intY) : intY.CompareTo(intX);
 
-            if (xx is float floatX && yy is float floatY)
+            if (valueX is float floatX && valueY is float floatY)
                 return Asc ? floatX.CompareTo(floatY) : floatY.CompareTo(floatX);
 
             // When the two values are of different or other types, rows are ordered by card number

@@ -58,7 +58,7 @@ namespace CalriTia.Presentation.Views
             get
             {
                 // If the selected item has no int Tag, the current calendar year is used.
-                if (ComboYear.SelectedItem is ComboBoxItem item && item.Tag is int _year) return _year;
+                if (ComboYear.SelectedItem is ComboBoxItem item && item.Tag is int year) return year;
                 return DateTime.Now.Year;
             }
         }
@@ -210,7 +210,7 @@ namespace CalriTia.Presentation.Views
             // Text columns carry their row property name in the header TextBlock's Tag, and that
             // name is the sort key. The binding path and the plain string header are used only for
             // headers that are not TextBlocks.
-            if (header.Content is TextBlock txt_header) sortBy = txt_header.Tag.ToString();
+            if (header.Content is TextBlock headerText) sortBy = headerText.Tag.ToString();
             else sortBy = ((header.Column.DisplayMemberBinding as Binding)?.Path.Path) ?? (header.Column.Header as string);
             app.Logger.Info($"sortBy: \"{sortBy}\"");
             // The comparer receives the same key and direction, so it decides the order of ViewRow
@@ -241,16 +241,16 @@ namespace CalriTia.Presentation.Views
 
         private void CheckWorker_Checked(object sender, RoutedEventArgs e)
         {
-            if (sender is CheckBox checkbox && checkbox.Tag is int __id && __id > 0)
+            if (sender is CheckBox checkbox && checkbox.Tag is int workerId && workerId > 0)
             {
-                OnWorkerChecked(__id, true);
+                OnWorkerChecked(workerId, true);
             }
         }
         private void CheckWorker_Unchecked(object sender, RoutedEventArgs e)
         {
-            if (sender is CheckBox checkbox && checkbox.Tag is int __id && __id > 0)
+            if (sender is CheckBox checkbox && checkbox.Tag is int workerId && workerId > 0)
             {
-                OnWorkerChecked(__id, false);
+                OnWorkerChecked(workerId, false);
             }
         }
         private void OnWorkerChecked(int workerId, bool isChecked)
@@ -465,20 +465,20 @@ namespace CalriTia.Presentation.Views
                     });
                     app.MainView.SetLoading(false);
                     if (dateList.Count <= 0) break;
-                    Tuple<int[], DateTime[][]> d2 = await Task.Factory.StartNew(() =>
+                    Tuple<int[], DateTime[][]> workDaysByMonth = await Task.Factory.StartNew(() =>
                     {
                         // Months are taken in order of their first appearance in the response, not
                         // sorted by calendar. Dates from the same month in different years share a
                         // column.
                         int[] months = dateList.GroupBy(p => p.Month).Select(g => g.First().Month).ToArray();
-                        DateTime[][] monthDays_ = new DateTime[months.Length][];
+                        DateTime[][] monthDays = new DateTime[months.Length][];
                         for (int i = 0; i < months.Length; ++i)
                         {
-                            monthDays_[i] = dateList.Where(o => o.Month == months[i]).ToArray();
+                            monthDays[i] = dateList.Where(o => o.Month == months[i]).ToArray();
                         }
-                        return new Tuple<int[], DateTime[][]>(months, monthDays_);
+                        return new Tuple<int[], DateTime[][]>(months, monthDays);
                     });
-                    ShowWorkDays(row, d2.Item1, d2.Item2);
+                    ShowWorkDays(row, workDaysByMonth.Item1, workDaysByMonth.Item2);
                     break;
                 }
             } while (app.ShowDialogNetworkError(res));
@@ -497,7 +497,7 @@ namespace CalriTia.Presentation.Views
                 sb.AppendLine($"{month} - {prod}");
             }
             // Only the grid dialog is shown. The text built in sb above is not displayed.
-            string[] header2 = new[] { row.WorkerFio };
+            string[] header = new[] { row.WorkerFio };
             string[][] body = new string[shtrafList.Count][];
             for (int i = 0; i < shtrafList.Count; i++)
             {
@@ -506,7 +506,7 @@ namespace CalriTia.Presentation.Views
                 string prod = Utils.GetString(item, "shtraf");
                 body[i] = new[] { $"{month} - {prod}" };
             }
-            app.ShowDialogGrid(header2, body);
+            app.ShowDialogGrid(header, body);
         }
 
         private void ShowWorkDays(ViewRow row, int[] months, DateTime[][] dates)
