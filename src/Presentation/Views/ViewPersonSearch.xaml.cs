@@ -124,12 +124,12 @@ public partial class ViewPersonSearch : IView
             return;
         }
 
-        string? uri = Utils.GetSaveFileDialog(CalriTia.Properties.Resources.view_person_search_export_excel_file_filter,
+        string? filePath = Utils.GetSaveFileDialog(CalriTia.Properties.Resources.view_person_search_export_excel_file_filter,
             CalriTia.Properties.Resources.view_person_search_export_excel_filename);
 
-        if (uri != null && !Utils.ExportExcel(rows!, uri))
+        if (filePath != null && !Utils.ExportExcel(rows!, filePath))
         {
-            app.ShowDialogAlert(String.Format(CalriTia.Properties.Resources.view_person_search_export_file_error, uri));
+            app.ShowDialogAlert(String.Format(CalriTia.Properties.Resources.view_person_search_export_file_error, filePath));
         }
     }
 
@@ -145,58 +145,58 @@ public partial class ViewPersonSearch : IView
         SetDataVisible(false);
 
         // Parameters are added only for non-empty fields. Only the card text is trimmed.
-        NetworkRequest r = NetworkRequest.BuildGet(app.Conf.NetworkUrl + "/hr/getworkers", -1);
+        NetworkRequest request = NetworkRequest.BuildGet(app.Conf.NetworkUrl + "/hr/getworkers", -1);
 
         if (TextInn.Text.Length > 0)
         {
-            r.AddParameter("inn", TextInn.Text);
+            request.AddParameter("inn", TextInn.Text);
         }
 
         if (TextFio.Text.Length > 0)
         {
-            r.AddParameter("fio", TextFio.Text);
+            request.AddParameter("fio", TextFio.Text);
         }
 
         if (TextPassport.Text.Length > 0)
         {
-            r.AddParameter("pass", TextPassport.Text);
+            request.AddParameter("pass", TextPassport.Text);
         }
 
         if (TextCard.Text.Trim().Length > 0)
         {
-            r.AddParameter("card", TextCard.Text.Trim());
+            request.AddParameter("card", TextCard.Text.Trim());
         }
 
         if (ComboPayType.SelectedIndex > 0)
         {
             // Index 1 is card, 2 is cash, and 0 sends no parameter.
-            r.AddParameter("pay_by_card", ComboPayType.SelectedIndex == 1 ? "true" : "false");
+            request.AddParameter("pay_by_card", ComboPayType.SelectedIndex == 1 ? "true" : "false");
         }
 
         if (CurrentFilter == 1)
         {
-            r.AddParameter("in_black_list", "1");
+            request.AddParameter("in_black_list", "1");
         }
 
         if (CurrentFilter == 2)
         {
-            r.AddParameter("is_checked", "1");
+            request.AddParameter("is_checked", "1");
         }
 
 
         app.MainView.SetLoading(true);
 
-        NetworkResult res = await app.Net.Request(r);
+        NetworkResult res = await app.Net.Request(request);
 
         NetworkResult? resFile = null;
 
         if (res.Success)
         {
             // Получим список файлов для персонала
-            NetworkRequest rFile = NetworkRequest.BuildGet(app.Conf.NetworkUrl + "/file/getfiles", -1)
+            NetworkRequest filesRequest = NetworkRequest.BuildGet(app.Conf.NetworkUrl + "/file/getfiles", -1)
                 .AddParameter("type", "person");
 
-            resFile = await app.Net.Request(rFile);
+            resFile = await app.Net.Request(filesRequest);
         }
 
         app.MainView.SetLoading(false);

@@ -205,8 +205,8 @@ namespace CalriTia.Presentation.Views
                     // Only the view is shown here; the ListBox selection itself is not changed.
                     if (selectFullName != null && selectFullName.Equals(row.FullName))
                     {
-                        DataRow row1 = FindRowByName(selectFullName);
-                        if (row1 != null) ShowTemplate(row1);
+                        DataRow selectedRow = FindRowByName(selectFullName);
+                        if (selectedRow != null) ShowTemplate(selectedRow);
                     }
                 }
             }
@@ -509,11 +509,11 @@ namespace CalriTia.Presentation.Views
         private bool LoadTemplate2(string filePath)
         {
             Grid2.Items.Clear();
-            Template2 t2 = Utils.LoadTemplate2(filePath);
-            if (t2 == null) return false;
+            Template2 template = Utils.LoadTemplate2(filePath);
+            if (template == null) return false;
             // Setting the index raises SelectionChanged, which updates the orientation image.
-            ListTemplate2Orientation.SelectedIndex = t2.Landscape ? 1 : 0;
-            foreach (Template2Row row in t2.List)
+            ListTemplate2Orientation.SelectedIndex = template.Landscape ? 1 : 0;
+            foreach (Template2Row row in template.List)
             {
                 Grid2.Items.Add(row);
             }

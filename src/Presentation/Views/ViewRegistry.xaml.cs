@@ -178,12 +178,12 @@ namespace CalriTia.Presentation.Views
                 JArray arrayRegistry = Utils.GetArray(jsonRegistry, "data");
                 // A missing "data" array counts as empty. The grid then holds only the totals row
                 // with all zeros.
-                int count1 = arrayWorkers == null ? 0 : arrayWorkers.Count;
-                int count2 = arrayRegistry == null ? 0 : arrayRegistry.Count;
+                int workerCount = arrayWorkers == null ? 0 : arrayWorkers.Count;
+                int registryCount = arrayRegistry == null ? 0 : arrayRegistry.Count;
                 // The shared list is rebuilt on the worker thread. It is bound to the grid only
                 // after the await resumes on the UI thread.
                 viewRows = new();
-                if (count1 > 0)
+                if (workerCount > 0)
                 {
                     foreach (JToken tw in arrayWorkers)
                     {
@@ -208,14 +208,14 @@ namespace CalriTia.Presentation.Views
                 int[] total_printed = new int[12];
                 int[] total_delayed = new int[12];
 
-                if (count2 > 0)
+                if (registryCount > 0)
                 {
-                    for (int ri = 0; ri < count2; ri++)
+                    for (int ri = 0; ri < registryCount; ri++)
                     {
                         JToken tr = arrayRegistry[ri];
                         int worker_id = Utils.GetInt(tr, "worker_id");
                         DateTime? dt = Utils.GetDate(tr, "dt");
-                        string fname = Utils.GetString(tr, "filename");
+                        string fileName = Utils.GetString(tr, "filename");
                         // Entries without a parseable date are skipped entirely and are not
                         // counted in the totals.
                         if (dt.HasValue)
@@ -234,7 +234,7 @@ namespace CalriTia.Presentation.Views
                                     // The state comes only from the file name. Any name containing
                                     // "_delayed" counts as delayed, and every other name counts as
                                     // printed.
-                                    bool delayed = fname.Contains("_delayed");
+                                    bool delayed = fileName.Contains("_delayed");
                                     string title = delayed ? CalriTia.Properties.Resources.registry_state_delayed : CalriTia.Properties.Resources.registry_state_printed;
                                     // Totals count every matching registry entry. Several entries
                                     // for one worker in one month each add to the total, but the
