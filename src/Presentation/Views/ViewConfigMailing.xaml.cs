@@ -80,7 +80,7 @@ namespace CalriTia.Presentation.Views
             this.app.Conf.SaveToFile();
 
             // The notice comes only after SaveToFile has returned.
-            this.app.MainView.ShowShackBar(CalriTia.Properties.Resources.config_saved_message);
+            this.app.MainView.ShowSnackBar(CalriTia.Properties.Resources.config_saved_message);
         }
     }
 }

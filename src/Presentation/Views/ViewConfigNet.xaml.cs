@@ -58,7 +58,7 @@ namespace CalriTia.Presentation.Views
             // Saving happens once, after both the address and the timeout are assigned.
             this.app.Conf.SaveToFile();
 
-            this.app.MainView.ShowShackBar(CalriTia.Properties.Resources.config_saved_message);
+            this.app.MainView.ShowSnackBar(CalriTia.Properties.Resources.config_saved_message);
         }
     }
 }

@@ -76,7 +76,7 @@ namespace CalriTia.Presentation.Views
             // Fields are set on the shared configuration before the file write, so they take
             // effect in memory even if saving fails.
             app.Conf.SaveToFile();
-			app.MainView.ShowShackBar(CalriTia.Properties.Resources.config_saved_message);
+			app.MainView.ShowSnackBar(CalriTia.Properties.Resources.config_saved_message);
 		}
 
 	}

@@ -186,7 +186,7 @@ namespace CalriTia.Presentation.Views
             if (result.Success)
             {
                 string title = Properties.Resources.mailing_new_saved_title;
-                app.MainView.ShowShackBar(title, null, null);
+                app.MainView.ShowSnackBar(title, null, null);
                 app.MainView.GoViewMailingSearch(true);
             }
             else if (app.ShowDialogNetworkError(result))

@@ -584,11 +584,11 @@ namespace CalriTia.Presentation.Views
                 if (!Id.HasValue)
                 {
                     var actionTitle = Properties.Resources.person_card_button_view;
-                    app.MainView.ShowShackBar(message, actionTitle, () => app.MainView.GoViewPersonCard(ParentView, id));
+                    app.MainView.ShowSnackBar(message, actionTitle, () => app.MainView.GoViewPersonCard(ParentView, id));
                 }
                 else
                 {
-                    app.MainView.ShowShackBar(message);
+                    app.MainView.ShowSnackBar(message);
                 }
                 
                 // An edited card is reopened to show the saved data; after adding, a blank new
@@ -1054,7 +1054,7 @@ namespace CalriTia.Presentation.Views
             
             if (result.Success)
             {
-                app.MainView.ShowShackBar(Properties.Resources.person_card_deleted);
+                app.MainView.ShowSnackBar(Properties.Resources.person_card_deleted);
                 app.MainView.GoViewPersonSearch();
             }
             else

@@ -473,7 +473,7 @@ public partial class WindowMain : Window, IDisposable, IWaitableWindow
             Close();
     }
 
-    public void ShowShackBar(object content, object? actionContent = null, Action? actionHandler = null)
+    public void ShowSnackBar(object content, object? actionContent = null, Action? actionHandler = null)
     {
         if (Snackbar.MessageQueue == null) return;
         // Repeated identical messages are each shown rather than merged.
